@@ -1,6 +1,3 @@
-using PriraRen.Data.Entities;
-using PriraRen.Data.Enums;
-using PriraRen.SqliteMigrations.EntityDataMapping;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;

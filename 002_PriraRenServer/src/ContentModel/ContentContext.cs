@@ -87,7 +87,7 @@ namespace PriraRen.Server.ContentModel
                     new ValueComparer<KPRaster>(
                         (c1, c2) => c1!.Version.Equals(c2!.Version),
                         c => c.Version.GetHashCode(),
-                        c => DBJsonConverter.Deserialize<KPRaster>(DBJsonConverter.Serialize<KPRaster>(c))!
+                        c => DBJsonConverter.Deserialize<KPRaster>(DBJsonConverter.Serialize(c))!
                     )
                 );
 

@@ -1,4 +1,3 @@
-using PriraRen.Data.Context;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
@@ -8,6 +7,8 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 
 namespace PriraRen.PgsqlMigrations.Migrations
 {
+    [DbContext(typeof(PgContext))]
+    [Migration("20221221080819_Initial")]
     public partial class Initial : Migration
     {
     }

@@ -56,6 +56,15 @@ namespace PriraRen.Server.Jahrgang.Weiterfuehren
             Type typeSource = objSource.GetType();
             var objTarget = Activator.CreateInstance(typeSource);
 
+            // A list gets a clone of each of its elements.
+            if (objSource is System.Collections.IList sourceList && objTarget is System.Collections.IList targetList)
+            {
+                foreach (var item in sourceList)
+                {
+                    targetList.Add(item == null || item is string || item.GetType().IsValueType ? item : CloneObject(item));
+                }
+            }
+
             //map the properties
             foreach (var property in typeSource.GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance))
             {
