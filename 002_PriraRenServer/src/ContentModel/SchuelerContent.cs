@@ -12,5 +12,5 @@ public class SchuelerContent
     public string? Geburtsort { get; set; }
     public string? SchuelerTyp { get; set; }
     public string? AnschriftEltern { get; set; }
-    public bool IsAktiv { get; set; }
+    public bool IsAktiv { get; set; } = true;
 }
