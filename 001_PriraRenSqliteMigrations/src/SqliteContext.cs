@@ -25,7 +25,7 @@ public class SqliteContext : ContentContext, IApplicationDbContext
     public SqliteContext(ILogger<DbContext> logger) => _logger = logger;    
     
     public SqliteContext(
-        DbContextOptions<ContentContext> options, ILogger<DbContext> logger) : base(options)
+        DbContextOptions<SqliteContext> options, ILogger<DbContext> logger) : base(options)
         => _logger = logger;
 
     protected override void OnModelCreating(ModelBuilder modelBuilder)

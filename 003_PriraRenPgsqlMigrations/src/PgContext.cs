@@ -19,7 +19,7 @@ public class PgContext : ContentContext
         _logger = logger;
     }
 
-    public PgContext(DbContextOptions<ContentContext> options, ILogger<PgContext> logger)
+    public PgContext(DbContextOptions<PgContext> options, ILogger<PgContext> logger)
         : base(options)
     {
         _logger = logger;

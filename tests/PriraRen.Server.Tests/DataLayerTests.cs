@@ -21,7 +21,7 @@ public class DataLayerTests
     }
 
     private static SqliteContext NewSqliteContext(string file) => new(
-        new DbContextOptionsBuilder<ContentContext>()
+        new DbContextOptionsBuilder<SqliteContext>()
             .UseSqlite($"Data Source={file}", x => x.MigrationsAssembly("PriraRen.SqliteMigrations")).Options, null);
 
     private static string NewSqliteFile() => Path.Combine(Path.GetTempPath(), $"priraren-test-{Guid.NewGuid():N}.db");

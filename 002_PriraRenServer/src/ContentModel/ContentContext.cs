@@ -32,6 +32,7 @@ namespace PriraRen.Server.ContentModel
         public DbSet<NewsItemHistory> NewsItemHistories { get; set; } = null!;
         public DbSet<MaintenanceModeState> MaintenanceModeStates { get; set; } = null!;
         public ContentContext(DbContextOptions<ContentContext> options) : base(options) { }
+        protected ContentContext(DbContextOptions options) : base(options) { }
         public ContentContext() { }
 
         /// <summary>
@@ -237,12 +238,18 @@ namespace PriraRen.Server.ContentModel
         }
 
         /// <summary>
-        /// Only this overload runs the hooks. Other save paths are not overridden here.
+        /// Both save paths run the hooks.
         /// </summary>
         public override int SaveChanges(bool acceptAllChangesOnSuccess)
         {
             OnBeforeSaving();
             return base.SaveChanges(acceptAllChangesOnSuccess);
+        }
+
+        public override Task<int> SaveChangesAsync(bool acceptAllChangesOnSuccess, CancellationToken cancellationToken = default)
+        {
+            OnBeforeSaving();
+            return base.SaveChangesAsync(acceptAllChangesOnSuccess, cancellationToken);
         }
 
         private void OnBeforeSaving()
@@ -266,15 +273,16 @@ namespace PriraRen.Server.ContentModel
                     }
                 }
 
-                // Stamps the owner on every changed owner-dependent entity, added or modified, and
-                // overwrites whatever BesitzerId was set.
+                // Stamps the owner of the request on every changed owner-dependent entity, added or
+                // modified; without a signed-in user the BesitzerId that was set stays.
                 if (entry.Entity is IBenutzerDependent)
                 {
                     IBenutzerDependent dependent = entry.Entity as IBenutzerDependent;
                     if (_userAccessor != null)
                     {
                         Benutzer user = _userAccessor.GetUser();
-                        dependent.BesitzerId = user.Id;
+                        if (user != null)
+                            dependent.BesitzerId = user.Id;
                     }
                 }
 
