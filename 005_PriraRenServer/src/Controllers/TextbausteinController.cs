@@ -4,7 +4,6 @@ using PriraRen.Server.Lizenz;
 using PriraRen.Server.Service;
 using PriraRen.Server.Transfer.ExportTextbausteine;
 using PriraRen.Server.Transfer.ImportTextbausteine;
-using PriraRen.Server.Transfer.ImportZeugnis;
 using PriraRen.Server.Verbalbeurteilung;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Http;

@@ -2,7 +2,6 @@ using PriraRen.Server.Auth;
 using PriraRen.Server.Backup;
 using PriraRen.Server.ContentModel;
 using PriraRen.Server.Dto;
-using PriraRen.Server.DtoXml;
 using PriraRen.Server.Exceptions;
 using PriraRen.Server.Lizenz;
 using PriraRen.Server.Mapping;

@@ -1,4 +1,3 @@
-using PriraRen.Server.Migrations;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;

@@ -7,8 +7,6 @@ using CsvHelper.TypeConversion;
 using PriraRen.Data;
 using PriraRen.Server.ContentModel;
 using PriraRen.DataXml;
-using Zeugnis = PriraRen.Data.Zeugnis;
-using PriraRen.DataXml.Shared;
 using HtmlAgilityPack;
 
 namespace PriraRen.Server.Tools;

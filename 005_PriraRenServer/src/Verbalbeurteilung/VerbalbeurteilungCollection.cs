@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using TextbausteinEditor.Json;
-using TypeGen.Core.SpecGeneration;
 using TypeGen.Core.TypeAnnotations;
 
 namespace PriraRen.Server.Verbalbeurteilung

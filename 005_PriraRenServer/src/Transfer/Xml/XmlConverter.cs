@@ -1,15 +1,10 @@
 using PriraRen.DataXml;
 using PriraRen.Data.ContentModel;
 using PriraRen.Server.ContentModel;
-using PriraRen.Server.Data.Context;
-using UserLayoutFormular = PriraRen.DataXml.UserLayoutFormular;
-using PriraRen.DataXml.Tools;
-using PriraRen.Server.DataXml;
 using PriraRen.Server.Tools;
 using Newtonsoft.Json;
 using System.Xml.Serialization;
 using TypeGen.Core;
-using PriraRen.DataXml.Types;
 
 namespace PriraRen.Server.Transfer.Xml;
 
