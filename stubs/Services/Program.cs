@@ -1,0 +1,10 @@
+// Stand-in for the maker's servers that the program calls: licence catalogue, password recovery, statistics,
+// transfer, text modules, competence profiles and the legacy Realm converter. One small app on
+// http://localhost:5080 (FzConfig's default); each route is added with the job that calls it.
+var builder = WebApplication.CreateBuilder(args);
+builder.WebHost.UseUrls(Environment.GetEnvironmentVariable("STUBS_URL") ?? "http://localhost:5080");
+var app = builder.Build();
+
+app.MapGet("/", () => "PriraRen stand-in services");
+
+app.Run();
