@@ -10,4 +10,4 @@ read -r version cluster _ < <(pg_lsclusters -h | head -n 1)
 pg_ctlcluster "$version" "$cluster" start 2>/dev/null || true
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname='priraren'\"" | grep -q 1 ||
     su postgres -c "psql -qc \"CREATE ROLE priraren LOGIN SUPERUSER PASSWORD 'priraren'\""
-dotnet test tests/PriraRen.Server.Tests/PriraRen.Server.Tests.csproj
+dotnet test PriraRen.sln
