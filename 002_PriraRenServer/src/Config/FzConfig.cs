@@ -10,7 +10,10 @@ namespace PriraRen.Server.Config
     /// </summary>
     public static class FzConfig
     {
-        private const string StubsUrl = "http://localhost:5080/";
+        /// <summary>
+        /// Base of the outside hosts' default addresses: the stand-ins of stubs/Services.
+        /// </summary>
+        private static string StubsUrl => Setting("ServicesUrl", "http://localhost:5080/");
 
         public const string BenutzerScopeFilename = "benutzer.json";
         public const string JahrgangScopeFilename = "jahrgang.json";
