@@ -32,7 +32,8 @@ public class LicenseUpdateService
         var licenses = await _licenseService.GetLicenseVersionInfos();
         if (licenses.Any())
         {
-            _context.Schullizenzen.ToList().ForEach(async s =>
+            // Each download is awaited in turn, so a failing one ends this request, not the process.
+            foreach (var s in _context.Schullizenzen.ToList())
             {
                 // Customer numbers match case-insensitively. A school with no matching entry gets
                 // a null latest version, so it counts as differing unless its own ContentVersion
@@ -47,7 +48,7 @@ public class LicenseUpdateService
 
                     await _licenseService.DownloadLicense(s.Kundennummer, connectionId);
                 }
-            });
+            }
         }
 
         return updatedLicenses;
