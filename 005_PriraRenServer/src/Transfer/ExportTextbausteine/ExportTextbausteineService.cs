@@ -87,7 +87,10 @@ namespace PriraRen.Server.Transfer.ExportTextbausteine
             catch (Exception e)
             {
                 // bei not found -> keine Fehlermeldung, sondern extra Meldung
-                if (e.GetType() == typeof(WebException) && ((HttpWebResponse)(e as WebException)?.Response)?.StatusCode == HttpStatusCode.NotFound)
+                var statusCode = e.GetType() == typeof(WebException)
+                    ? (((WebException)e).Response as HttpWebResponse)?.StatusCode
+                    : (e as System.Net.Http.HttpRequestException)?.StatusCode;
+                if (statusCode == HttpStatusCode.NotFound)
                 {
                     result.Text = "Es wurden keine Textbausteine zu dieser Lizenz gefunden";
                     result.Code = ExportTbResultCode.NoData;

@@ -77,14 +77,14 @@ namespace PriraRen.Server.Transfer.ImportTextbausteine
             var result = new ImportTbResult();
             try
             {
-                if (!append)
-                {
-                    _textbausteineService.RemoveAllBenutzerTextbausteine(benutzer);
-                }
                 // The upload is looked up by id and owner together, so a transfer id belonging to
                 // another user matches nothing, and First throws into the Fail branch.
                 var transferData = _context.TransferFiles
                     .First(t => t.Id == transferId && t.BesitzerId == benutzer.Id);
+                if (!append)
+                {
+                    _textbausteineService.RemoveAllBenutzerTextbausteine(benutzer);
+                }
                 using (MemoryStream stream = new MemoryStream(transferData.TransferData))
                 {
                     using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Read))
