@@ -11,4 +11,5 @@ Directory.CreateDirectory(dataPath);
 app.MapGet("/", () => "PriraRen stand-in services");
 app.MapLizenz(dataPath);
 
+app.MapTextbaustein(dataPath);
 app.Run();
