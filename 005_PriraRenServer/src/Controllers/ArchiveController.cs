@@ -85,4 +85,25 @@ public class ArchiveController : ControllerBase
 
         return Ok(new Dto.ArchiveUnlockResponseDto(true, "Jahrgang wurde temporär freigegeben.", result));
     }
+
+    [HttpPost("admin/generate")]
+    [Auth.RenvodorAuthorize]
+    public ActionResult<Dto.ArchiveAdminGenerateResponseDto> GenerateToken(Dto.ArchiveAdminGenerateRequestDto request)
+    {
+        var user = HttpContext.Items["User"] as Benutzer;
+        if (user == null || !_archiveService.IsArchiveAdmin(user.Benutzername))
+        {
+            _logger.LogWarning("Unauthorized access to GenerateToken by user '{User}'", user?.Benutzername);
+            return StatusCode(StatusCodes.Status403Forbidden);
+        }
+
+        var jahrgangId = ArchiveService.ParseUnlockRequestCode(request.RequestCode);
+        if (jahrgangId == null)
+        {
+            return BadRequest(new { error = "Ungültiger Anforderungscode." });
+        }
+
+        var token = _archiveService.GenerateUnlockToken(jahrgangId.Value, request.ValidDays);
+        return Ok(new Dto.ArchiveAdminGenerateResponseDto(token, DateTime.UtcNow.AddDays(request.ValidDays)));
+    }
 }

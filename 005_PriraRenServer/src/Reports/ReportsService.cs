@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using PriraRen.Server.ContentModel;
+using Microsoft.EntityFrameworkCore;
 
 namespace PriraRen.Server.Reports
 {
@@ -17,7 +18,7 @@ namespace PriraRen.Server.Reports
         public Dictionary<string, int> GetGeschlechter(Guid idJahrgang, Benutzer user)
         {
             Dictionary<string, int> result = new Dictionary<string, int>();
-            JahrgangContainer jahrgang = _context.Find<JahrgangContainer>(idJahrgang);
+            JahrgangContainer jahrgang = _context.Jahrgaenge.Include(j => j.Schuelers).Include(j => j.Zeugnissaetze).ThenInclude(z => z.Zeugnisse).FirstOrDefault(j => j.Id == idJahrgang);
             ZeugnissatzContainer zeugnissatz = jahrgang?.GetCurrentZeugnissatz();
             if (jahrgang != null && jahrgang.Schuelers != null)
             {
@@ -33,7 +34,7 @@ namespace PriraRen.Server.Reports
         public Dictionary<string, int> GetFormulartypen(Guid idJahrgang, Benutzer user)
         {
             Dictionary<string, int> result = new Dictionary<string, int>();
-            JahrgangContainer jahrgang = _context.Find<JahrgangContainer>(idJahrgang);
+            JahrgangContainer jahrgang = _context.Jahrgaenge.Include(j => j.Schuelers).Include(j => j.Zeugnissaetze).ThenInclude(z => z.Zeugnisse).FirstOrDefault(j => j.Id == idJahrgang);
             ZeugnissatzContainer zeugnissatz = jahrgang?.GetCurrentZeugnissatz();
             if (zeugnissatz != null && zeugnissatz.Zeugnisse != null)
             {
@@ -61,7 +62,7 @@ namespace PriraRen.Server.Reports
         public ICollection<ReportJahrgangSelectionOptionDto> GetJahrgangSelectionOptions(Benutzer user)
         {
             List<ReportJahrgangSelectionOptionDto> result = new List<ReportJahrgangSelectionOptionDto>();
-            List<JahrgangContainer> jahrgangenlist = _context.Jahrgaenge.ToList();
+            List<JahrgangContainer> jahrgangenlist = _context.Jahrgaenge.Include(j => j.Zeugnissaetze).ToList();
             jahrgangenlist.ForEach(j => {
                 ReportJahrgangSelectionOptionDto option = new ReportJahrgangSelectionOptionDto()
                 {

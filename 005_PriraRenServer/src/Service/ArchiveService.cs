@@ -38,6 +38,11 @@ public class ArchiveService
         _jwtSecretService = jwtSecretService;
     }
 
+    public bool IsArchiveAdmin(string username)
+    {
+        return AdminUsersConfiguration.IsAdminUser(AdminUsersConfiguration.GetConfiguredAdminUsers(_configuration), username);
+    }
+
     /// <summary>
     /// Prüft, ob ein Jahrgang automatisch basierend auf Hessen-Fristen archiviert werden soll.
     /// Hessen: ab dem 1. August zwei Jahre nach Beginn des neuesten Schuljahres.

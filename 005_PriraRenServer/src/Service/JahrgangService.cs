@@ -147,14 +147,14 @@ namespace PriraRen.Server.Service
                 .ToList();
         }
 
-        public JahrgangContainer GetJahrgang(Guid idJahrgang, Benutzer benutzer)
+        public JahrgangContainer? GetJahrgang(Guid idJahrgang, Benutzer benutzer)
         {
             var jahrgang = _context.Jahrgaenge
                 .Where(j => j.Id == idJahrgang)
                 .Include(j => j.Schuelers)
                 .Include(j => j.Zeugnissaetze)
                 .ThenInclude(z => z.Zeugnisse)
-                .First();
+                .FirstOrDefault();
 
             return jahrgang;
         }
@@ -270,7 +270,13 @@ namespace PriraRen.Server.Service
                     }
                     else
                     {
-                        _context.Add(new ZeugnisContainer(schueler, zeugnissatz));
+                        var zeugnis = new ZeugnisContainer(schueler, zeugnissatz);
+                        zeugnis.Content.Zeugnislevel = zeugnissatz.Content.Zeugnislevel;
+                        zeugnis.Content.SchuelerName = schueler.Content.Name;
+                        zeugnis.Content.SchuelerVorname = schueler.Content.Vorname;
+                        ZeugnisHook.InitForBundesland(zeugnissatz.Jahrgang.Bundesland, zeugnis);
+                        zeugnis.UpdateContentString();
+                        _context.Add(zeugnis);
                     }
                 }
 
