@@ -18,7 +18,7 @@ namespace PriraRen.Server.Reports
         public Dictionary<string, int> GetGeschlechter(Guid idJahrgang, Benutzer user)
         {
             Dictionary<string, int> result = new Dictionary<string, int>();
-            JahrgangContainer jahrgang = _context.Jahrgaenge.Include(j => j.Schuelers).Include(j => j.Zeugnissaetze).ThenInclude(z => z.Zeugnisse).FirstOrDefault(j => j.Id == idJahrgang);
+            JahrgangContainer jahrgang = _context.Jahrgaenge.Include(j => j.Schuelers).FirstOrDefault(j => j.Id == idJahrgang);
             ZeugnissatzContainer zeugnissatz = jahrgang?.GetCurrentZeugnissatz();
             if (jahrgang != null && jahrgang.Schuelers != null)
             {
@@ -34,7 +34,7 @@ namespace PriraRen.Server.Reports
         public Dictionary<string, int> GetFormulartypen(Guid idJahrgang, Benutzer user)
         {
             Dictionary<string, int> result = new Dictionary<string, int>();
-            JahrgangContainer jahrgang = _context.Jahrgaenge.Include(j => j.Schuelers).Include(j => j.Zeugnissaetze).ThenInclude(z => z.Zeugnisse).FirstOrDefault(j => j.Id == idJahrgang);
+            JahrgangContainer jahrgang = _context.Jahrgaenge.Include(j => j.Zeugnissaetze).ThenInclude(z => z.Zeugnisse).FirstOrDefault(j => j.Id == idJahrgang);
             ZeugnissatzContainer zeugnissatz = jahrgang?.GetCurrentZeugnissatz();
             if (zeugnissatz != null && zeugnissatz.Zeugnisse != null)
             {
