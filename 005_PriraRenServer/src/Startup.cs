@@ -325,6 +325,8 @@ namespace PriraRen.Server
             services.AddTransient<InstanceStatisticsService>();
             services.AddTransient<JwtUtils>();
             services.AddSingleton<JwtSecretService>();
+            // Sign-in is RenvodorJwtMiddleware; this scheme only gives Forbid() in the controllers its 403.
+            services.AddAuthentication().AddBearerToken();
             services.AddTransient<PasswordRecoveryService>();
             services.AddTransient<XmlConverter>();
             services.AddTransient<VorgegebeneVerbalbeurteilungenService>();
@@ -536,7 +538,8 @@ namespace PriraRen.Server
             var configuredValue = Configuration.GetValue<bool>(MaintenanceMinimalModeEnabledKey);
             var envValue = Environment.GetEnvironmentVariable(MaintenanceMinimalModeEnabledEnvVar);
 
-            return configuredValue || (bool.TryParse(envValue, out var parsed) && parsed);
+            // Off under Electron, as in MaintenanceModeService.IsMaintenanceMinimalModeEnabled.
+            return !ElectronService.Instance.IsElectronActive && (configuredValue || (bool.TryParse(envValue, out var parsed) && parsed));
         }
 
         /// <summary>

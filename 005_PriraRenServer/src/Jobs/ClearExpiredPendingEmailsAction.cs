@@ -7,8 +7,8 @@ namespace PriraRen.Server.Jobs;
 /// </summary>
 public class ClearExpiredPendingEmailsAction : ScopedIntervalJob
 {
-    public ClearExpiredPendingEmailsAction(IServiceScopeFactory scopeFactory, ILogger<ClearExpiredPendingEmailsAction> logger)
-        : base(scopeFactory, logger)
+    public ClearExpiredPendingEmailsAction(IServiceProvider services, ILogger<ClearExpiredPendingEmailsAction> logger)
+        : base(services, logger)
     {
     }
 

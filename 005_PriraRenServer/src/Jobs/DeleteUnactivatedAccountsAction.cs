@@ -9,8 +9,8 @@ namespace PriraRen.Server.Jobs;
 /// </summary>
 public class DeleteUnactivatedAccountsAction : ScopedIntervalJob
 {
-    public DeleteUnactivatedAccountsAction(IServiceScopeFactory scopeFactory, ILogger<DeleteUnactivatedAccountsAction> logger)
-        : base(scopeFactory, logger)
+    public DeleteUnactivatedAccountsAction(IServiceProvider services, ILogger<DeleteUnactivatedAccountsAction> logger)
+        : base(services, logger)
     {
     }
 

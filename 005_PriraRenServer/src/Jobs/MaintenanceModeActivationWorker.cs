@@ -8,8 +8,8 @@ namespace PriraRen.Server.Jobs;
 /// </summary>
 public class MaintenanceModeActivationWorker : ScopedIntervalJob
 {
-    public MaintenanceModeActivationWorker(IServiceScopeFactory scopeFactory, ILogger<MaintenanceModeActivationWorker> logger)
-        : base(scopeFactory, logger)
+    public MaintenanceModeActivationWorker(IServiceProvider services, ILogger<MaintenanceModeActivationWorker> logger)
+        : base(services, logger)
     {
     }
 

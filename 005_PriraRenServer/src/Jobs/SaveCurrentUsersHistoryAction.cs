@@ -8,8 +8,8 @@ namespace PriraRen.Server.Jobs;
 /// </summary>
 public class SaveCurrentUsersHistoryAction : ScopedIntervalJob
 {
-    public SaveCurrentUsersHistoryAction(IServiceScopeFactory scopeFactory, ILogger<SaveCurrentUsersHistoryAction> logger)
-        : base(scopeFactory, logger)
+    public SaveCurrentUsersHistoryAction(IServiceProvider services, ILogger<SaveCurrentUsersHistoryAction> logger)
+        : base(services, logger)
     {
     }
 

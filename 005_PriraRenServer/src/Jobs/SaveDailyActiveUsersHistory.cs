@@ -9,8 +9,8 @@ namespace PriraRen.Server.Jobs;
 /// </summary>
 public class SaveDailyActiveUsersHistory : ScopedIntervalJob
 {
-    public SaveDailyActiveUsersHistory(IServiceScopeFactory scopeFactory, ILogger<SaveDailyActiveUsersHistory> logger)
-        : base(scopeFactory, logger)
+    public SaveDailyActiveUsersHistory(IServiceProvider services, ILogger<SaveDailyActiveUsersHistory> logger)
+        : base(services, logger)
     {
     }
 

@@ -25,15 +25,14 @@ namespace PriraRen.Server.Service
 
         public int GetCountKundennummer()
         {
-            // Distinct counts a null Kundennummer as one value of its own.
-            return _context.Benutzers.Select(b => b.Kundennummer).Distinct().Count();
+            return _context.Benutzers.Where(b => b.Kundennummer != null).Select(b => b.Kundennummer).Distinct().Count();
         }
 
         public int GetCountUsers()
         {
             // Counts distinct e-mail addresses rather than rows, so accounts sharing an address
             // count once.
-            return _context.Benutzers.Select(b => b.Email).Distinct().Count();
+            return _context.Benutzers.Where(b => b.Email != null).Select(b => b.Email).Distinct().Count();
         }
 
         public int GetCountActiveUsers()
@@ -94,11 +93,10 @@ namespace PriraRen.Server.Service
         public int GetYesterdayActiveUsers()
         {
             var today = DateTime.Today.AddDays(-1);
-            // Midnight of yesterday's local date, taken with a UTC offset; for example, on 10 May
-            // this is 9 May 00:00 +00:00. Any activity after that moment counts, including
+            // Midnight of yesterday, local time. Any activity after that moment counts, including
             // today's.
-            var from = new DateTimeOffset(today.Year, today.Month, today.Day, 0, 0, 0, TimeSpan.Zero);
-            return _context.Benutzers.Count(b => b.LastAction > from);
+            var from = new DateTimeOffset(today);
+            return _context.Benutzers.AsEnumerable().Count(b => b.LastAction > from);
         }
     }
 }

@@ -1,6 +1,7 @@
 using PriraRen.Server.ContentModel;
 using PriraRen.Server.Hubs;
 using PriraRen.Server.Dto;
+using PriraRen.Server.Exceptions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
@@ -173,7 +174,7 @@ public class MaintenanceModeService
         // is rejected.
         if (countdownSeconds < 1)
         {
-            throw new ArgumentOutOfRangeException(nameof(countdownSeconds), "Countdown must be at least one second.");
+            throw new ClientException("Der Countdown muss mindestens eine Sekunde betragen.");
         }
 
         using var scope = CreateDbScope(out var context);
