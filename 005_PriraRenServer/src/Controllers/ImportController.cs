@@ -113,7 +113,7 @@ namespace PriraRen.Server.Controllers
 
                 var parallelkennung = currentZeugnissatz.Content.Klassenbezeichnung?.StartsWith( currentZeugnissatz.Klassenstufe.ToString() ) ?? false ?
                     currentZeugnissatz.Content.Klassenbezeichnung[currentZeugnissatz.Klassenstufe.ToString().Length..] :
-                    klassenbezeichnung ?? string.Empty;
+                    currentZeugnissatz.Content.Klassenbezeichnung ?? string.Empty;
 
                 return parallelkennung == parallelkennungToMatch;
             } ).FirstOrDefault();

@@ -9,14 +9,14 @@ namespace PriraRen.Server.Transfer
 {
     public class ZipHelper
     {
-        public static JahrgangItemData GetMetaData(ZipArchive archive, string filename = "Jahrgang.xml")
+        public static JahrgangItemData? GetMetaData(ZipArchive archive, string filename = "Jahrgang.xml")
         {
             // The file is matched by entry name alone, ignoring case and folder, so the first
-            // match from any folder is used.
+            // match from any folder is used; without one the callers fall back to their defaults.
             var entry = archive.Entries.FirstOrDefault(
                 (e) => string.Equals(e.Name, filename, StringComparison.InvariantCultureIgnoreCase));
             if (entry == null)
-                throw new Exception(filename + " nicht in zip-Datei gefunden.");
+                return null;
             using (var stream = entry.Open())
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(JahrgangItemData));

@@ -690,7 +690,7 @@ namespace PriraRen.Server.Transfer.Import
                 {
                     var rpData = data.Data;
 
-                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten")!.Text = rpData.T_LernArbeitsSozialverhalten;
+                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten")!.Text = rpData.T_LernArbeitsverhalten;
                     zeugnis.GetBereich("sozialLernArbeitsverhalten", "sozialverhalten")!.Text = rpData.T_Sozialverhalten;
 
                     // Fall 1: RLP 2/3/4 -> nur 1. Bereich: 

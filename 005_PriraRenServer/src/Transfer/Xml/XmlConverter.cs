@@ -420,7 +420,7 @@ public class XmlConverter
             // RLP_Zeugnis
             var rpZeugnis = new RP_Zeugnis() { Data = new RLP_2_3_4Data()};
             RLP_2_3_4Data rLP_2_3_4Data  = rpZeugnis.Data;
-            rLP_2_3_4Data.T_LernArbeitsSozialverhalten = zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten").Text.RemoveTags();
+            rLP_2_3_4Data.T_LernArbeitsverhalten = zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten").Text.RemoveTags();
             rLP_2_3_4Data.T_Sozialverhalten = zeugnis.GetBereich("sozialLernArbeitsverhalten", "sozialverhalten").Text.RemoveTags();
             rLP_2_3_4Data.T_LernArbeitsSozialverhalten = zeugnis.GetBereich("sozialLernArbeitsverhalten").Text.RemoveTags();
             rLP_2_3_4Data.G_LernArbeitsSozialverhalten_Note = zeugnis.GetBereich("sozialLernArbeitsverhalten").Note.NewToOldNoteMitSuffix(bundesland);
