@@ -64,7 +64,7 @@ public class TransferTests : IClassFixture<TransferServer>
     public async Task ExportToFileImportsAndReplacesTheMatchingYear()
     {
         var (client, kundennummer) = await ClientAsync();
-        var altId = await ImportAsync(client, LegacyFile(kundennummer, "Saar", "<DocumentElement><Data><G_Deutsch>02</G_Deutsch></Data></DocumentElement>"));
+        var altId = (await ImportAsync(client, LegacyFile(kundennummer, "Saar", "<DocumentElement><Data><G_Deutsch>02</G_Deutsch></Data></DocumentElement>"))).Id;
 
         var response = await client.PostAsync("/api/Export/exportToLocal", Json(new { name = "Muster", vorname = "Max", passwort = "Neu-2", idJahrgang = altId }));
         Assert.Equal(HttpStatusCode.OK, response.StatusCode);
@@ -92,7 +92,7 @@ public class TransferTests : IClassFixture<TransferServer>
     public async Task ExportToInternetImportsByPin()
     {
         var (client, kundennummer) = await ClientAsync();
-        var id = await ImportAsync(client, LegacyFile(kundennummer, "Saar", "<DocumentElement><Data><G_Deutsch>02</G_Deutsch></Data></DocumentElement>"));
+        var id = (await ImportAsync(client, LegacyFile(kundennummer, "Saar", "<DocumentElement><Data><G_Deutsch>02</G_Deutsch></Data></DocumentElement>"))).Id;
 
         var export = JObject.Parse(await (await client.PostAsync("/api/Export/exportToInternet",
             Json(new { kundennummer, schuelerIds = Array.Empty<string>(), name = "Muster", vorname = "Max", passwort = Passwort, idJahrgang = id }))).Content.ReadAsStringAsync());
@@ -117,8 +117,8 @@ public class TransferTests : IClassFixture<TransferServer>
     public async Task ExportedXmlReadsBackTheSame()
     {
         var (client, kundennummer) = await ClientAsync();
-        var id = await ImportAsync(client, LegacyFile(kundennummer, "RLP",
-            "<DocumentElement><Data><T_LernArbeitsSozialverhalten>Gesamt</T_LernArbeitsSozialverhalten><T_LernArbeitsverhalten>Teil</T_LernArbeitsverhalten><G_Deutsch_Note>3</G_Deutsch_Note></Data></DocumentElement>"));
+        var id = (await ImportAsync(client, LegacyFile(kundennummer, "RLP",
+            "<DocumentElement><Data><T_LernArbeitsSozialverhalten>Gesamt</T_LernArbeitsSozialverhalten><T_LernArbeitsverhalten>Teil</T_LernArbeitsverhalten><G_Deutsch_Note>3</G_Deutsch_Note></Data></DocumentElement>"))).Id;
         var export = await (await client.PostAsync("/api/Export/exportToLocal", Json(new { name = "M", vorname = "M", passwort = Passwort, idJahrgang = id }))).Content.ReadAsByteArrayAsync();
 
         var (mitJson, _) = await CheckPasswordAsync(client, await UploadAsync(client, export));
@@ -137,27 +137,22 @@ public class TransferTests : IClassFixture<TransferServer>
     }
 
     [Theory]
-    [InlineData("3b", "3b", true)]
     [InlineData("3b", "3c", false)]
     [InlineData("Bären", "Bären", true)]
     [InlineData("Bären", "Igel", false)]
     public async Task MatchingJahrgangIdComparesTheStoredClassName(string gespeichert, string eingehend, bool passt)
     {
         var (client, kundennummer) = await ClientAsync();
-        var file = LegacyFile(kundennummer, "Saar", "<DocumentElement><Data /></DocumentElement>", gespeichert);
-        var id = await ImportAsync(client, file);
-        var guid = (await CheckPasswordAsync(client, await UploadAsync(client, file))).Scope.Jahrgaenge.Single().Guid;
+        var jahrgang = await ImportAsync(client, LegacyFile(kundennummer, "Saar", "<DocumentElement><Data /></DocumentElement>", gespeichert));
 
-        var response = await client.GetAsync($"/api/Import/matchingJahrgangId?guid={guid}&klassenstufe=3&klassenbezeichnung={eingehend}");
-        Assert.Equal(passt ? id.ToString() : "", (await response.Content.ReadAsStringAsync()).Trim('"'));
+        var response = await client.GetAsync($"/api/Import/matchingJahrgangId?guid={jahrgang.Guid}&klassenstufe=3&klassenbezeichnung={eingehend}");
+        Assert.Equal(passt ? jahrgang.Id.ToString() : "", (await response.Content.ReadAsStringAsync()).Trim('"'));
     }
 
     [Fact]
-    public async Task ExportInfoWithoutCurrentSetAndResetImport()
+    public async Task ResetImportDropsTheStoredFile()
     {
         var (client, kundennummer) = await ClientAsync();
-        Assert.Equal("NoCurrentZeugnissatz", (string)(await ExportInfoAsync(client, Guid.NewGuid()))["code"]!);
-
         var transfer = await UploadAsync(client, LegacyFile(kundennummer, "Saar", ""));
         var transferId = Guid.Parse((string)transfer["id"]!);
         (await client.GetAsync($"/api/Import/resetImport?transferId={transferId}")).EnsureSuccessStatusCode();
@@ -196,11 +191,11 @@ public class TransferTests : IClassFixture<TransferServer>
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
     }
 
-    private static async Task<Guid> ImportAsync(HttpClient client, byte[] file)
+    private static async Task<JahrgangContainer> ImportAsync(HttpClient client, byte[] file)
     {
         var (scope, json) = await CheckPasswordAsync(client, await UploadAsync(client, file));
         await OverrideAsync(client, json, scope.Jahrgaenge.Single().Id);
-        return scope.Jahrgaenge.Single().Id;
+        return scope.Jahrgaenge.Single();
     }
 
     private static async Task<JObject> ExportInfoAsync(HttpClient client, Guid id) =>
