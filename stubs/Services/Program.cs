@@ -12,4 +12,5 @@ app.MapGet("/", () => "PriraRen stand-in services");
 app.MapLizenz(dataPath);
 
 app.MapTextbaustein(dataPath);
+app.MapTransfer(dataPath);
 app.Run();
