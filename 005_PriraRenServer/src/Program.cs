@@ -79,6 +79,8 @@ namespace PriraRen.Server
                        }
                        else
                            ElectronService.Instance.SetIsElectronActive(false);
+                       // Started only after SetPipeId, so the pipe name always carries the given id.
+                       ElectronService.Instance.Run();
                         // Without the variable the environment counts as Desktop, which binds to
                         // localhost only.
                         string environment = Environment.GetEnvironmentVariable("ASPNETCORE_ENVIRONMENT") ?? "Desktop";

@@ -38,9 +38,6 @@ namespace PriraRen.Server.Service
 
         private ElectronService()
         {
-            // The server task starts in the constructor, so pipeId is still empty when the pipe
-            // name is built, unless SetPipeId runs before.
-            Run();
         }
 
         public bool IsServerReadySent { get; private set; } = false;
