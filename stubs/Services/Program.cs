@@ -13,4 +13,5 @@ app.MapLizenz(dataPath);
 
 app.MapTextbaustein(dataPath);
 app.MapTransfer(dataPath);
+app.MapRealm(dataPath);
 app.Run();
