@@ -9,5 +9,6 @@ var dataPath = Environment.GetEnvironmentVariable("STUBS_DATA") ?? Path.Combine(
 Directory.CreateDirectory(dataPath);
 
 app.MapGet("/", () => "PriraRen stand-in services");
+app.MapBackup(dataPath);
 
 app.Run();

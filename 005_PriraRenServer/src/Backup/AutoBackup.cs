@@ -277,7 +277,7 @@ namespace PriraRen.Server.Backup
                     {
                         BenutzerName = benutzer.Benutzername,
                         Date = DateTime.ParseExact(parts.First(), format, culture).ToString(formatDisplay),
-                        Time = parts.Skip(1).First().Replace("-", ":"),
+                        Time = parts.Skip(1).First()[..8].Replace("-", ":"),
                         FullFilename = backup.FileName,
                         Filename = backup.FileName,
                         Filesize = FileHelper.FormatFileSize(backup.Size)

@@ -204,6 +204,7 @@ namespace PriraRen.Server.Transfer.Import
                 latestTxt = reader.ReadToEnd();
             }
             String latestJahrgangName = latestTxt.Split("\n").First();
+            List<string> bundeslaender = [];
 
             jahrgaenge.ForEach(jahrgangString =>
             {
@@ -215,7 +216,11 @@ namespace PriraRen.Server.Transfer.Import
                 }
 
                 _context.SaveChanges();
+                bundeslaender.Add(jahrgang.Bundesland!);
             });
+
+            // Hessen seeds the user's competence grids from the imported report sets.
+            bundeslaender.Distinct().ToList().ForEach(bundesland => GetKpRaster(bundesland, user, user.Kundennummer!));
         }
 
         private void GetKpRaster(string bundesland, Benutzer benutzer, string kundennummer)
