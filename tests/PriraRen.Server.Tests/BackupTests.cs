@@ -41,12 +41,12 @@ public class BackupTests : IClassFixture<BackupServer>
     }
 
     /// <summary>Saves a school year with one report set, pupil and report through overrideZeugnisse.</summary>
-    internal static async Task<Guid> AddJahrgangAsync(HttpClient client, string kundennummer, string schuelerName)
+    internal static async Task<Guid> AddJahrgangAsync(HttpClient client, string kundennummer, string schuelerName, string bundesland = "SL")
     {
         Guid jahrgang = Guid.NewGuid(), zeugnissatz = Guid.NewGuid(), schueler = Guid.NewGuid();
         var scope = new
         {
-            jahrgaenge = new[] { new { id = jahrgang, kundennummer, bundesland = "SL", contentString = "{}" } },
+            jahrgaenge = new[] { new { id = jahrgang, kundennummer, bundesland, contentString = "{}" } },
             zeugnissaetze = new[] { new { id = zeugnissatz, jahrgangId = jahrgang, schuljahr = DateTime.Now.Year, halbjahr = 0, klassenstufe = 3, contentString = "{\"klassenbezeichnung\":\"3a\"}" } },
             schuelers = new[] { new { id = schueler, jahrgangId = jahrgang, contentString = $"{{\"name\":\"{schuelerName}\",\"vorname\":\"Max\",\"isAktiv\":true}}" } },
             zeugnisse = new[] { new { id = Guid.NewGuid(), schuelerId = schueler, zeugnissatzId = zeugnissatz, contentString = "{}" } },
@@ -197,22 +197,28 @@ public class BackupTests : IClassFixture<BackupServer>
         Assert.Equal(kundennummer, (string)jahrgaenge[0]["kundennummer"]!);
     }
 
-    [Fact]
-    public async Task LegacyXmlBackupIsRestoredWithItsCustomerNumberActiveYearAndTextSnippets()
+    [Theory]
+    [InlineData("SL", 0)]
+    [InlineData("HE", 1)] // Hessen seeds a competence grid from the restored report set
+    public async Task LegacyXmlBackupIsRestoredWithItsCustomerNumberActiveYearAndTextSnippets(string bundesland, int raster)
     {
         var (client, kundennummer) = await LicensedUserAsync(_factory);
-        var jahrgang = await AddJahrgangAsync(client, kundennummer, "Legacy");
+        var jahrgang = await AddJahrgangAsync(client, kundennummer, "Legacy", bundesland);
         var export = await client.PostAsJsonAsync("/api/Export/exportToLocal", new { name = "Lehrer", vorname = "Max", passwort = Key, idJahrgang = jahrgang });
         Assert.True(export.IsSuccessStatusCode, await export.Content.ReadAsStringAsync());
         var fzt = Unzip(await export.Content.ReadAsByteArrayAsync());
 
         var legacyKundennummer = "K" + Guid.NewGuid().ToString("N")[..8];
-        _factory.AddToDatabase(new Schullizenz(new XmlSchullizenz { Kundennummer = legacyKundennummer, BundeslandShortCut = "SL" }));
+        _factory.AddToDatabase(new Schullizenz(new XmlSchullizenz { Kundennummer = legacyKundennummer, BundeslandShortCut = bundesland }));
         var legacy = Zip(
             ("Klasse3a.xml", fzt["Jahrgang.xml"]), ("Klasse3a.fxml", fzt["Jahrgang.fxml"]), ("Klasse3a.sxml", fzt["Jahrgang.sxml"]),
             ("latest.txt", Encoding.UTF8.GetBytes("Klasse3a\n")),
             ("Properties.xml", Encoding.UTF8.GetBytes($"<Properties><Kundennummer>{legacyKundennummer}</Kundennummer></Properties>")),
             ("Textbausteine/Textbausteine-bemerkung.txt", Encoding.UTF8.GetBytes("Gut gemacht")));
+
+        // A wrong password fails after the old data was cleared: the transaction brings it back.
+        Assert.Equal(HttpStatusCode.BadRequest, (await CombinedRestoreAsync(client, legacy, "Falsch-456")).StatusCode);
+        Assert.Equal(kundennummer, (string)(await ContentAsync(client)).Jahrgaenge.Single()["kundennummer"]!);
 
         var response = await CombinedRestoreAsync(client, legacy);
         Assert.True(response.IsSuccessStatusCode, await response.Content.ReadAsStringAsync());
@@ -223,6 +229,7 @@ public class BackupTests : IClassFixture<BackupServer>
         var benutzer = JObject.Parse(Encoding.UTF8.GetString(Unzip(await client.GetByteArrayAsync("/api/Backup/createUserBackup"))["benutzer.json"]));
         Assert.Equal(legacyKundennummer, (string)benutzer["Benutzers"]![0]!["Kundennummer"]!);
         Assert.Equal((string)jahrgaenge[0]["id"]!, (string)benutzer["Benutzers"]![0]!["ActiveJahrgangId"]!);
+        Assert.Equal(raster, benutzer["BenutzerKPRasters"]!.Count());
         Assert.Contains("Gut gemacht", await client.GetStringAsync("/api/Textbaustein/getAll"));
     }
 }
