@@ -10,6 +10,7 @@ Directory.CreateDirectory(dataPath);
 
 app.MapGet("/", () => "PriraRen stand-in services");
 app.MapLizenz(dataPath);
+app.MapBackup(dataPath);
 
 app.MapTextbaustein(dataPath);
 app.MapTransfer(dataPath);
