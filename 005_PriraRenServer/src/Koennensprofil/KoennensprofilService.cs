@@ -443,7 +443,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
                         return;
                     }
                 }
-                var itemResult = UploadItem(bereich, v, key, raster, user, bundesland, raster.Kundennummer, overwrite);
+                var itemResult = UploadItem(bereich, v, key, raster, user, bundesland, raster.Kundennummer, overwrite && anpassung);
                 if (itemResult != null)
                 {
                     itemResult.Bereich = bereichKey ?? "";
@@ -515,6 +515,16 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
                 result.Add(mergeResult);
             }
         }
+        // The raster came with the request and is not tracked: its stored row takes the new versions
+        // and upload time.
+        var stored = _context.BenutzerKPRasters.FirstOrDefault(r => r.Klassenstufe == raster.Klassenstufe && r.BesitzerId == user.Id && r.Kundennummer == raster.Kundennummer);
+        if (stored != null)
+        {
+            stored.Raster = raster.Raster;
+            stored.UploadTime = raster.UploadTime;
+            _context.Entry(stored).State = EntityState.Modified;
+            _context.SaveChanges();
+        }
         return result;
     }
 
@@ -569,6 +579,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
             bereich.Version = bereich.Version.HasValue ? 0 : null;
             raster.UploadTime = DateTimeOffset.Now;
             _context.SaveChanges();
+            // An area sent in place of a newer server copy stays reported as Overwriting.
+            if (!overwrite) mergeResult.Result = UpdateRasterResultCode.Updated;
         }
         else
         {
@@ -780,9 +792,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
     public async Task<BenutzerKPRaster> LoadMergeRaster(Benutzer user, string bundesland, string kundennummer, string klassenstufe, bool replace = false)
     {
         var kpRaster = await LoadRaster(user, bundesland, kundennummer, klassenstufe);
-        // This lookup filters on user.Kundennummer, while a new raster is stored under the
-        // kundennummer argument, so both must match for an existing raster to be found.
-        var benutzerRaster = _context.BenutzerKPRasters.Where(r => r.Klassenstufe == klassenstufe && r.BesitzerId == user.Id && r.Kundennummer == user.Kundennummer).FirstOrDefault();
+        var benutzerRaster = _context.BenutzerKPRasters.Where(r => r.Klassenstufe == klassenstufe && r.BesitzerId == user.Id && r.Kundennummer == kundennummer).FirstOrDefault();
         var toAdd = false;
         if (benutzerRaster == null)
         {
