@@ -1,8 +1,9 @@
 // Stand-in for the competence-profile (Koennensprofil) server: FzConfig's KoennensprofilUploadUrl,
 // KoennensprofilDlUrl and KoennensprofilCheckUrl. An upload stores one area per customer number, state,
 // grade and area name under <data>/koennensprofil, with a version that rises by one with each upload.
-// The download answers "version:<n>|" plus the stored payload (published and eigene: this customer's own;
-// common: the items the other customers uploaded for the same state, grade and area); the check answers
+// The download answers "version:<n>|" plus the stored payload (published and eigene: this customer's own,
+// version 0 and nothing for an area never uploaded; common: the items the other customers uploaded for the
+// same state, grade and area, without a version); the check answers
 // one line "version;bereich;count" per stored area of the customer.
 using System.Text.RegularExpressions;
 
@@ -48,7 +49,7 @@ static class KoennensprofilStubs
                 return Results.Text("version:-1|" + string.Concat(texts));
             }
             var path = Path.Combine(Folder(kundennummer, bundesland, klassenstufe), Path.GetFileName(bereich));
-            return Results.Text(File.Exists(path) ? File.ReadAllText(path) : "version:-1|");
+            return Results.Text(File.Exists(path) ? File.ReadAllText(path) : "version:0|");
         });
     }
 
