@@ -15,4 +15,5 @@ app.MapBackup(dataPath);
 app.MapTextbaustein(dataPath);
 app.MapTransfer(dataPath);
 app.MapRealm(dataPath);
+app.MapKoennensprofil(dataPath);
 app.Run();
