@@ -10,10 +10,9 @@ Directory.CreateDirectory(dataPath);
 
 app.MapGet("/", () => "PriraRen stand-in services");
 app.MapLizenz(dataPath);
-app.MapBackup(dataPath);
-
 app.MapTextbaustein(dataPath);
 app.MapTransfer(dataPath);
 app.MapRealm(dataPath);
 app.MapKoennensprofil(dataPath);
+
 app.Run();
