@@ -6,7 +6,8 @@ cd "$(dirname "$0")/.."
 if ! command -v pg_ctlcluster >/dev/null; then
     apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql >/dev/null
 fi
-# The S3 stand-in the backup tests start (this machine image carries it)
+# The S3 stand-in the backup tests start (this machine image carries it, under pyenv)
+[ -d "$HOME/.pyenv/shims" ] && export PATH="$HOME/.pyenv/shims:$PATH"
 command -v moto_server >/dev/null || pip install -q 'moto[server]'
 read -r version cluster _ < <(pg_lsclusters -h | head -n 1)
 pg_ctlcluster "$version" "$cluster" start 2>/dev/null || true
