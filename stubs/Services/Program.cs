@@ -10,4 +10,5 @@ Directory.CreateDirectory(dataPath);
 
 app.MapGet("/", () => "PriraRen stand-in services");
 
+app.MapAccounts(dataPath);
 app.Run();

@@ -58,6 +58,7 @@ namespace PriraRen.Server.Config
         public static string PriraRenWebNewsApi => Setting(nameof(PriraRenWebNewsApi), "http://localhost:5003/api/news/");
         public static string RealmConverterUrl => Setting(nameof(RealmConverterUrl), StubsUrl + "realm/");
         public static string PasswordRecoveryServiceUrl => Setting(nameof(PasswordRecoveryServiceUrl), StubsUrl + "recovery/");
+        public static string PasswordRecoveryServiceToken => Setting(nameof(PasswordRecoveryServiceToken), "priraren");
 
         /// <summary>{0} version, {1} customer number, {2} SHA-256 of the user name.</summary>
         public static string StatsUrl => Setting(nameof(StatsUrl), StubsUrl + "stats?version={0}&kundennummer={1}&benutzer={2}");

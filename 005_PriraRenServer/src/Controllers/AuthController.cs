@@ -126,10 +126,10 @@ public class AuthController : ControllerBase
     [HttpPost("refresh-token")]
     public ActionResult<LoginResponse> RefreshToken([FromBody] dynamic data)
     {
-        // Both values are read from the raw JSON body; a missing "refreshToken" key gives null and
+        // Both values are read from the flat JSON body; a missing "refreshToken" key gives null and
         // leads to the 410 reply below.
-        var refreshToken = ((string)data.Value["refreshToken"]);
-        var token = ((string)data.Value["token"]);
+        var refreshToken = ((string)data["refreshToken"]);
+        var token = ((string)data["token"]);
 
         if (refreshToken != null)
         {
@@ -236,7 +236,7 @@ public class AuthController : ControllerBase
 
             // Only users with registered recovery get a new signature request, so that recovery
             // stays in step with the new password.
-            if (benutzer.PasswordRecoveryRegistrationState == PasswordRecoveryRegistrationState.Registered)
+            if (benutzer.PasswordRecoveryRegistrationState == PasswordRecoveryRegistrationState.RecoveryRequestCompleted)
             {
                 result.RecoveryRegistered = true;
                 result.RecoveryEmail = benutzer.PasswordRecoveryEmail;

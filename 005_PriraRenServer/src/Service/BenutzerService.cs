@@ -121,7 +121,8 @@ namespace PriraRen.Server.Service
             {
                 //Backup-Ordner löschen
                 var backupDir = AutoBackup.GetUserBackupDir(benutzer);
-                Directory.Delete(backupDir, recursive: true);
+                if (Directory.Exists(backupDir))
+                    Directory.Delete(backupDir, recursive: true);
             }
 
             //Transaktion beenden, damit der Benutzer gelöscht wird

@@ -24,7 +24,7 @@ namespace PriraRen.Server.Service
         }
 
         private readonly IHubContext<PasswordRecoveryHub> _hubContext;
-        private const string token = "YOUR_API_TOKEN";
+        private static string token => FzConfig.PasswordRecoveryServiceToken;
 
         /// <summary>
         /// Fordert die Signatur der Aktivierungs-API zwecks PasswordRecovery an.
@@ -34,23 +34,13 @@ namespace PriraRen.Server.Service
         /// <param name="connectionId">Die SignalR ConnectionId zum Mitschicken des Ergibnisses im Callback (HttpResponse).</param>
         public void RequestSignatureFromActivation(string email, Guid id, string connectionId)
         {
-            Benutzer user;
+            // This runs from download completion handlers and the delayed retry too, while the
+            // request-scoped context is disposed or still in use by its request, so a fresh
+            // context is created for this one read and disposed when the method ends.
+            using var dbContext = ContentContextFactory.CreateDbContext(Microsoft.EntityFrameworkCore.QuerySplittingBehavior.SplitQuery);
 
-            try
-            {
-                // read user
-                user = _context.Benutzers.First(b => b.Id == id);
-            }
-            catch (ObjectDisposedException)
-            {
-                // The request-scoped context can already be disposed when this runs from a
-                // download completion handler or from the delayed retry. In that case a fresh
-                // context is created for this one read and disposed when the method ends.
-                using var dbContext = ContentContextFactory.CreateDbContext(Microsoft.EntityFrameworkCore.QuerySplittingBehavior.SplitQuery);
-
-                // read user (again)
-                user = dbContext.Benutzers.First(b => b.Id == id);
-            }
+            // read user
+            Benutzer user = dbContext.Benutzers.First(b => b.Id == id);
 
             // api prepare request arguments
             var arg = "requestsignaturefromactivation?token=" + token;
