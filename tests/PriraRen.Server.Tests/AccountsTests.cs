@@ -2,6 +2,7 @@ using System.Net;
 using System.Net.Http.Json;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Channels;
 using Microsoft.AspNetCore.Http.Connections;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.EntityFrameworkCore;
@@ -53,11 +54,29 @@ public class AccountsTests : IClassFixture<AccountsServer>
         return hub;
     }
 
-    private static Task<(string Message, bool Ok)> Event(HubConnection hub, string name)
+    private static ChannelReader<(string Message, bool Ok)> Events(HubConnection hub, string name)
     {
-        var received = new TaskCompletionSource<(string, bool)>(TaskCreationOptions.RunContinuationsAsynchronously);
-        hub.On<string, bool>(name, (message, ok) => received.TrySetResult((message, ok)));
-        return received.Task.WaitAsync(TimeSpan.FromSeconds(20));
+        var events = Channel.CreateUnbounded<(string, bool)>();
+        hub.On<string, bool>(name, (message, ok) => events.Writer.TryWrite((message, ok)));
+        return events.Reader;
+    }
+
+    private static Task<(string Message, bool Ok)> Next(ChannelReader<(string Message, bool Ok)> events) =>
+        events.ReadAsync().AsTask().WaitAsync(TimeSpan.FromSeconds(20));
+
+    private static Task<(string Message, bool Ok)> Event(HubConnection hub, string name) => Next(Events(hub, name));
+
+    /// <summary>
+    /// Confirms the address at the stand-in and asks the server for the signature at once. The recovery service's
+    /// own polling may complete at the same moment; its completion is given a second, so that no late save of the
+    /// account overwrites what the test does next.
+    /// </summary>
+    private async Task ActivateAsync(ChannelReader<(string Message, bool Ok)> completions, string email, HttpClient client, string waitUrl)
+    {
+        await ClickActivationLinkAsync(email);
+        (await client.GetAsync(waitUrl)).EnsureSuccessStatusCode();
+        Assert.Equal(("", true), await Next(completions));
+        await Task.WhenAny(completions.ReadAsync().AsTask(), Task.Delay(1000));
     }
 
     private static async Task<T> Eventually<T>(Func<Task<T?>> probe)
@@ -91,9 +110,9 @@ public class AccountsTests : IClassFixture<AccountsServer>
             && (string)info["passwordRecoveryRegistrationState"]! == "RecoveryRequestCompleted" && info["pendingEmail"]!.Type == JTokenType.Null ? info : null);
     }
 
-    private async Task<JObject> SignInAsync(string email, string password, bool resetOtherSession = false, HttpClient? client = null)
+    private async Task<JObject> SignInAsync(string email, string password, bool resetOtherSession = false)
     {
-        var response = await (client ?? _client).PostAsJsonAsync("/api/auth/signin", new { username = email, password, resetOtherSession });
+        var response = await _client.PostAsJsonAsync("/api/auth/signin", new { username = email, password, resetOtherSession });
         response.EnsureSuccessStatusCode();
         return JObject.Parse(await response.Content.ReadAsStringAsync());
     }
@@ -113,14 +132,12 @@ public class AccountsTests : IClassFixture<AccountsServer>
     {
         await using var hub = await HubAsync("/signalr_passwordrecovery");
         var registered = Event(hub, "RecoveryRequestRegistered");
-        var completed = Event(hub, "RecoveryRequestCompleted");
+        var completed = Events(hub, "RecoveryRequestCompleted");
         var response = await _client.PostAsJsonAsync("/api/auth/register",
             new { username = B64(email), password = B64(Passwort), connectionId = hub.ConnectionId });
         var id = (string)JObject.Parse(await response.Content.ReadAsStringAsync())["id"]!;
         Assert.True((await registered).Ok);
-        await ClickActivationLinkAsync(email);
-        await _client.GetAsync($"/api/passwordrecovery/waitforactivationregister?id={id}&email={email}&connectionId={hub.ConnectionId}");
-        Assert.Equal(("", true), await completed);
+        await ActivateAsync(completed, email, _client, $"/api/passwordrecovery/waitforactivationregister?id={id}&email={email}&connectionId={hub.ConnectionId}");
         return id;
     }
 
@@ -297,11 +314,13 @@ public class AccountsTests : IClassFixture<AccountsServer>
         var client = await SignedInAsync(email);
         Assert.Equal(email, (string)JObject.Parse(await _client.GetStringAsync($"/api/passwordrecovery/getrecoveryinforegister?id={id}"))["benutzername"]!);
 
-        string Content(string password) => B64(new JObject { ["Guid"] = id, ["ConnectionId"] = "", ["Password"] = password, ["Email"] = privat }.ToString());
-        Assert.Equal(HttpStatusCode.BadRequest, (await _client.PostAsJsonAsync("/api/passwordrecovery/registerrecovery", new { content = Content("falsch") })).StatusCode);
-        (await _client.PostAsJsonAsync("/api/passwordrecovery/registerrecovery", new { content = Content(Passwort) })).EnsureSuccessStatusCode();
-        Assert.Equal(privat, (string)(await ConfirmAsync(client, privat))["passwordRecoveryEmail"]!);
         await using var hub = await HubAsync("/signalr_passwordrecovery");
+        string Content(string password) => B64(new JObject { ["Guid"] = id, ["ConnectionId"] = hub.ConnectionId, ["Password"] = password, ["Email"] = privat }.ToString());
+        Assert.Equal(HttpStatusCode.BadRequest, (await _client.PostAsJsonAsync("/api/passwordrecovery/registerrecovery", new { content = Content("falsch") })).StatusCode);
+        var completed = Events(hub, "RecoveryRequestCompleted");
+        (await _client.PostAsJsonAsync("/api/passwordrecovery/registerrecovery", new { content = Content(Passwort) })).EnsureSuccessStatusCode();
+        await ActivateAsync(completed, privat, client, $"/api/passwordrecovery/waitforactivation?email={privat}&connectionId={hub.ConnectionId}");
+        Assert.Equal(privat, (string)JObject.Parse(await client.GetStringAsync("/api/passwordrecovery/getrecoveryinfo"))["passwordRecoveryEmail"]!);
 
         var requested = Event(hub, "PasswordRequested");
         async Task<string> Recover(string name) =>
