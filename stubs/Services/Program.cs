@@ -15,4 +15,5 @@ app.MapTransfer(dataPath);
 app.MapRealm(dataPath);
 app.MapKoennensprofil(dataPath);
 
+app.MapAccounts(dataPath);
 app.Run();
