@@ -14,6 +14,6 @@ app.MapTextbaustein(dataPath);
 app.MapTransfer(dataPath);
 app.MapRealm(dataPath);
 app.MapKoennensprofil(dataPath);
-
 app.MapAccounts(dataPath);
+
 app.Run();
