@@ -16,16 +16,8 @@ namespace PriraRen.Server.Tests;
 /// <summary>
 /// The desktop server with the stand-ins of the recovery service and the statistics host.
 /// </summary>
-public sealed class AccountsServer : IDisposable
+public sealed class AccountsServer : StubbedServer
 {
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; } = new();
-
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
 }
 
 public class AccountsTests : IClassFixture<AccountsServer>

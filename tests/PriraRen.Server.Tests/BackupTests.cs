@@ -13,15 +13,9 @@ using Xunit;
 
 namespace PriraRen.Server.Tests;
 
-public class BackupServer : IDisposable
+public class BackupServer : StubbedServer
 {
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; } = new(("AutoBackup__MaxBackupCount", "3"));
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
+    public BackupServer() : base(("AutoBackup__MaxBackupCount", "3")) { }
 }
 
 public class BackupTests : IClassFixture<BackupServer>

@@ -8,17 +8,11 @@ using Xunit;
 
 namespace PriraRen.Server.Tests;
 
-public class JahrgangServer : IDisposable
+public class JahrgangServer : StubbedServer
 {
     public const string AdminEmail = "archiv-admin@schule.test";
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; } = new(("AdminUsers__0", AdminEmail));
 
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
+    public JahrgangServer() : base(("AdminUsers__0", AdminEmail)) { }
 }
 
 /// <summary>

@@ -10,16 +10,8 @@ namespace PriraRen.Server.Tests;
 /// <summary>
 /// The server with the stand-in of the competence-profile server.
 /// </summary>
-public class KoennensprofilServer : IDisposable
+public class KoennensprofilServer : StubbedServer
 {
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; } = new();
-
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
 }
 
 public class KoennensprofilTests : IClassFixture<KoennensprofilServer>

@@ -14,18 +14,10 @@ namespace PriraRen.Server.Tests;
 /// <summary>
 /// The server with the licence-server stand-in, which refuses every request.
 /// </summary>
-public class LizenzServer : IDisposable
+public class LizenzServer : StubbedServer
 {
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; } = new();
     public HttpClient Client { get; }
     public LizenzServer() => Client = Factory.CreateClient();
-
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
 }
 
 public class LizenzTests : IClassFixture<LizenzServer>

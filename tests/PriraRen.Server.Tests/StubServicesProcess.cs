@@ -67,3 +67,20 @@ public sealed class StubServicesProcess : IDisposable
         _process.WaitForExit();
     }
 }
+
+/// <summary>
+/// The server with the stand-ins for one test class: the stand-ins start first, so the server talks to them.
+/// </summary>
+public class StubbedServer : IDisposable
+{
+    public StubServicesProcess Stubs { get; } = new();
+    public ServerFactory Factory { get; }
+
+    public StubbedServer(params (string Name, string Value)[] environment) => Factory = new ServerFactory(environment);
+
+    public void Dispose()
+    {
+        Factory.Dispose();
+        Stubs.Dispose();
+    }
+}

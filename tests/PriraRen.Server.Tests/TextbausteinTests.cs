@@ -8,16 +8,8 @@ using Xunit;
 
 namespace PriraRen.Server.Tests;
 
-public class TextbausteinServer : IDisposable
+public class TextbausteinServer : StubbedServer
 {
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; }
-    public TextbausteinServer() => Factory = new ServerFactory();
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
 }
 
 public class TextbausteinTests : IClassFixture<TextbausteinServer>

@@ -15,15 +15,8 @@ using Xunit;
 
 namespace PriraRen.Server.Tests;
 
-public sealed class TransferServer : IDisposable
+public sealed class TransferServer : StubbedServer
 {
-    public StubServicesProcess Stubs { get; } = new();
-    public ServerFactory Factory { get; } = new();
-    public void Dispose()
-    {
-        Factory.Dispose();
-        Stubs.Dispose();
-    }
 }
 
 public class TransferTests : IClassFixture<TransferServer>
