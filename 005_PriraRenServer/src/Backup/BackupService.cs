@@ -142,10 +142,11 @@ public class BackupService
             // No registered driver accepted the archive.
             throw new ZipException("Unbekanntes Archiv-Format");
         }
-        catch (CryptographicException ex)
+        catch (Exception ex) when (ex is CryptographicException or Newtonsoft.Json.JsonException)
         {
-            // A wrong password shows up as a CryptographicException from the driver and is passed
-            // on as a PasswordException.
+            // A wrong password shows up as a CryptographicException from the driver, or, when the
+            // wrong key happens to give valid padding, as unreadable JSON; both are passed on as a
+            // PasswordException.
             throw new PasswordException(ex);
         }
     }
