@@ -29,12 +29,7 @@ namespace TypeGen.Core.TypeAnnotations
     {
         public TsCustomBaseAttribute(string @base, string importPath)
         {
-            Base = @base;
-            ImportPath = importPath;
         }
-
-        public string Base { get; }
-        public string ImportPath { get; }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -57,15 +52,12 @@ namespace TypeGen.Core.TypeAnnotations
     {
         public TsTypeAttribute(TsPrimaryType primaryType)
         {
-            TypeName = primaryType.ToString().ToLowerInvariant();
         }
 
         public TsTypeAttribute(string typeName)
         {
-            TypeName = typeName;
         }
 
-        public string TypeName { get; }
         public string? ImportPath { get; set; }
     }
 }

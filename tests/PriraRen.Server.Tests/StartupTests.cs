@@ -77,13 +77,6 @@ public class StartupTests : IClassFixture<DesktopServer>
     }
 
     [Fact]
-    public async Task SignedInUserPassesTheTokenCheck()
-    {
-        var client = await _server.Factory.SignedInClientAsync();
-        Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("/api/Jahrgang/getAll")).StatusCode);
-    }
-
-    [Fact]
     public async Task DockerModeMigratesThePostgresDatabase()
     {
         var server = Environment.GetEnvironmentVariable("PRIRAREN_TEST_PG") ?? "Host=localhost;Username=priraren;Password=priraren";

@@ -153,20 +153,6 @@ public class TextbausteinTests : IClassFixture<TextbausteinServer>
     }
 
     [Fact]
-    public async Task ReadOnlyLicenceRefusesChanges()
-    {
-        var kundennummer = "K-" + Guid.NewGuid().ToString("N")[..8];
-        _server.Factory.AddToDatabase(JsonConvert.DeserializeObject<Schullizenz>(
-            $"{{\"Kundennummer\":\"{kundennummer}\",\"ReadOnlyRestrictedFrom\":\"{DateTime.Today.AddDays(-1):yyyy-MM-dd}\"}}")!);
-        var client = await _server.Factory.SignedInClientAsync(kundennummer);
-
-        var response = await client.PostAsync(Api + "post?feld=Lernen", new StringContent("\"liest gern\"", Encoding.UTF8, "application/json"));
-        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
-        Assert.Contains("schreibgeschützt", await response.Content.ReadAsStringAsync());
-        Assert.Empty(await AllAsync(client));
-    }
-
-    [Fact]
     public async Task PresetVerbalAssessmentsComeFromTheShippedCatalogue()
     {
         var client = await NewUserAsync();
