@@ -60,15 +60,16 @@ public class AccountsTests : IClassFixture<AccountsServer>
 
     /// <summary>
     /// Confirms the address at the stand-in and asks the server for the signature at once. The recovery service's
-    /// own polling may complete at the same moment; its completion is given a second, so that no late save of the
-    /// account overwrites what the test does next.
+    /// own polling may complete at the same moment; its completion is given settle ms, so that no late save of the
+    /// account overwrites what the test does next, and no failure message may come meanwhile.
     /// </summary>
-    private async Task ActivateAsync(ChannelReader<(string Message, bool Ok)> completions, string email, HttpClient client, string waitUrl)
+    private async Task ActivateAsync(ChannelReader<(string Message, bool Ok)> completions, string email, HttpClient client, string waitUrl, int settle = 1000)
     {
         await ClickActivationLinkAsync(email);
         (await client.GetAsync(waitUrl)).EnsureSuccessStatusCode();
         Assert.Equal(("", true), await Next(completions));
-        await Task.WhenAny(completions.ReadAsync().AsTask(), Task.Delay(1000));
+        await Task.Delay(settle);
+        while (completions.TryRead(out var late)) Assert.True(late.Ok, late.Message);
     }
 
     private static async Task<T> Eventually<T>(Func<Task<T?>> probe)
@@ -129,7 +130,10 @@ public class AccountsTests : IClassFixture<AccountsServer>
             new { username = B64(email), password = B64(Passwort), connectionId = hub.ConnectionId });
         var id = (string)JObject.Parse(await response.Content.ReadAsStringAsync())["id"]!;
         Assert.True((await registered).Ok);
-        await ActivateAsync(completed, email, _client, $"/api/passwordrecovery/waitforactivationregister?id={id}&email={email}&connectionId={hub.ConnectionId}");
+        // The link is opened a moment later, as a user reads the mail: the registration's polling loop has had its empty answer.
+        await Task.Delay(2000);
+        // That loop waits 5 s before it asks again.
+        await ActivateAsync(completed, email, _client, $"/api/passwordrecovery/waitforactivationregister?id={id}&email={email}&connectionId={hub.ConnectionId}", 6000);
         return id;
     }
 

@@ -474,6 +474,9 @@ namespace PriraRen.Server.Service
                             // the result is ignored because the new registration does not complete.
                             // The following comparison avoids these notifications after the first.
 
+                            // wait and retry ... hoping the war is over (return to first registration)
+                            System.Threading.Tasks.Task.Delay(5000).Wait();
+
                             // user must exisit born in first registration
                             using (var dbContext = ContentContextFactory.CreateDbContext())
                             {
@@ -489,8 +492,6 @@ namespace PriraRen.Server.Service
                                 }
                             }
 
-                            // wait and retry ... hoping the war is over (return to first registration)
-                            System.Threading.Tasks.Task.Delay(5000).Wait();
                             // Each empty answer waits 5 seconds and sends the same request again.
                             // The loop ends only when a non-empty result arrives or the state
                             // leaves Registering.
