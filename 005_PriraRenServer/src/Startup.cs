@@ -786,7 +786,8 @@ namespace PriraRen.Server
             DBEncryptionHelper.EncryptionServiceConfigure(auditLogContext);
             ContentContext.Configure(auditLogContext);
 
-            var applicationDbContext = app.ApplicationServices.GetService<IApplicationDbContext>();
+            using var migrationScope = app.ApplicationServices.CreateScope();
+            var applicationDbContext = migrationScope.ServiceProvider.GetService<IApplicationDbContext>();
             TryDbMigration(applicationDbContext, logger, lifetime);
         }
 
@@ -1014,7 +1015,7 @@ namespace PriraRen.Server
                     return;
                 }
 
-                var applicationScope = app.ApplicationServices.CreateScope();
+                using var applicationScope = app.ApplicationServices.CreateScope();
                 var serviceProvider = applicationScope.ServiceProvider;
 
                 var applicationDbContext = serviceProvider.GetService<IApplicationDbContext>();

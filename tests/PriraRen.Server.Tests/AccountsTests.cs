@@ -250,7 +250,23 @@ public class AccountsTests : IClassFixture<AccountsServer>
         var year = await ClientWith((string)result["token"]!).GetStringAsync($"/api/jahrgang/getJahrgang?idJahrgang={jahrgang}");
         Assert.Contains("Klasse 3a", year);
         Assert.Equal(1, (int)(await SignInAsync(email, Passwort))["resultCode"]!);
-        Assert.Equal(0, (int)(await SignInAsync(email, "Neu-Geheim2", true))["resultCode"]!);
+        var login = await SignInAsync(email, "Neu-Geheim2", true);
+        Assert.Equal(0, (int)login["resultCode"]!);
+
+        // With the recovery service unreachable the client learns that the renewal failed.
+        var failure = Event(hub, "PasswordChangeSignatureRequested");
+        var servicesUrl = Environment.GetEnvironmentVariable("FzConfig__ServicesUrl");
+        Environment.SetEnvironmentVariable("FzConfig__ServicesUrl", "http://localhost:9/");
+        try
+        {
+            (await ClientWith((string)login["jwtToken"]!).PutAsJsonAsync("/api/auth/changePassword",
+                new { oldPassword = "Neu-Geheim2", newPassword = "Neu-Geheim3", connectionId = hub.ConnectionId })).EnsureSuccessStatusCode();
+            Assert.False((await failure).Ok);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("FzConfig__ServicesUrl", servicesUrl);
+        }
     }
 
     [Fact]
@@ -291,7 +307,7 @@ public class AccountsTests : IClassFixture<AccountsServer>
         var client = await SignedInAsync(email);
         await CreateJahrgangAsync(client);
 
-        (await _client.DeleteAsync($"/api/benutzer/delete?idUser={user.Id}")).EnsureSuccessStatusCode();
+        (await client.DeleteAsync($"/api/benutzer/delete?idUser={user.Id}")).EnsureSuccessStatusCode();
         var wrong = new HttpRequestMessage(HttpMethod.Delete, "/api/benutzer/deleteOwn") { Content = JsonContent.Create(new { password = "falsch" }) };
         Assert.Equal(HttpStatusCode.BadRequest, (await client.SendAsync(wrong)).StatusCode);
         Assert.Equal(1, Jahrgaenge(user.Id.ToString()));

@@ -167,12 +167,26 @@ public class DesktopTests : IClassFixture<LegacyDesktop>
     }
 
     [Fact]
-    public async Task DesktopDeletesAnAccountById()
+    public async Task DesktopDeletesTheSignedInAccountById()
     {
-        var id = (string)(await Shell.SignInAsync("weg@schule.test"))["benutzer"]!["id"]!;
-        var response = await Shell.Client.DeleteAsync("api/benutzer/delete?idUser=" + id);
-        Assert.Equal(HttpStatusCode.OK, response.StatusCode);
-        Assert.Equal(0, Shell.Count("SELECT COUNT(*) FROM Benutzer WHERE Id = $id", ("$id", id.ToUpperInvariant())));
+        var login = await Shell.SignInAsync("weg@schule.test");
+        var id = (string)login["benutzer"]!["id"]!;
+        var kaputt = (string)JArray.Parse(await Shell.Client.GetStringAsync("api/auth/availableUsers"))
+            .Single(u => (string)u["benutzername"]! == "kaputt@schule.test")["id"]!;
+        Task<HttpResponseMessage> Delete(string idUser, bool signedIn)
+        {
+            var request = new HttpRequestMessage(HttpMethod.Delete, "api/benutzer/delete?idUser=" + idUser);
+            if (signedIn)
+                request.Headers.Authorization = new("Bearer", (string)login["jwtToken"]!);
+            return Shell.Client.SendAsync(request);
+        }
+        long Accounts(string idUser) => Shell.Count("SELECT COUNT(*) FROM Benutzer WHERE Id = $id", ("$id", idUser.ToUpperInvariant()));
+
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Delete(id, false)).StatusCode);
+        await Delete(kaputt, true);
+        Assert.Equal((1L, 1L), (Accounts(id), Accounts(kaputt)));
+        Assert.Equal(HttpStatusCode.OK, (await Delete(id, true)).StatusCode);
+        Assert.Equal(0, Accounts(id));
     }
 
     [Fact]

@@ -123,6 +123,21 @@ public class KoennensprofilTests : IClassFixture<KoennensprofilServer>
         raster = await LoadAsync(client, kdnr);
         Assert.Equal(2, (int?)raster["raster"]!["headersVersion"]);
         Assert.Empty(Changed(await UploadAsync(client, raster, "HE")));
+
+        // With the profile server unreachable the download fails and the stored raster stays.
+        var servicesUrl = Environment.GetEnvironmentVariable("FzConfig__ServicesUrl");
+        Environment.SetEnvironmentVariable("FzConfig__ServicesUrl", "http://localhost:9/");
+        try
+        {
+            Assert.NotEqual(HttpStatusCode.OK, (await client.GetAsync($"/api/Koennensprofil/downloadRaster?klassenstufe=3_1&bundesland=HE&kundennummer={kdnr}")).StatusCode);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("FzConfig__ServicesUrl", servicesUrl);
+        }
+        raster = await LoadAsync(client, kdnr);
+        Assert.Equal(["A", "B"], Texts(Bereich(raster, "deutsch", "lesen")));
+        Assert.Equal(3, raster["raster"]!["headers"]!.Count());
     }
 
     [Fact]

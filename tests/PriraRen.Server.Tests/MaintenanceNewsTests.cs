@@ -229,13 +229,14 @@ public class MaintenanceNewsTests : IClassFixture<AdminServer>
     }
 
     private async Task<int> Count(string action) =>
-        int.Parse(await _s.Factory.CreateClient().GetStringAsync("/api/InstanceStatistics/" + action));
+        int.Parse(await _s.Admin.GetStringAsync("/api/InstanceStatistics/" + action));
 
     [Fact]
     public async Task StatisticsCountUsersActivityAndTheJobsHistory()
     {
+        Assert.Equal(HttpStatusCode.Unauthorized, (await _s.Factory.CreateClient().GetAsync("/api/InstanceStatistics/GetCountUsers")).StatusCode);
         var info = JObject.Parse(await _s.Factory.CreateClient().GetStringAsync("/api/info"));
-        Assert.Equal((string)info["serverVersion"]!, await _s.Factory.CreateClient().GetStringAsync("/api/InstanceStatistics/GetVersion"));
+        Assert.Equal((string)info["serverVersion"]!, await _s.Admin.GetStringAsync("/api/InstanceStatistics/GetVersion"));
 
         var idle = TestUsers.NewUser($"lehrer-{Guid.NewGuid():N}@schule.test", "Geheim-123", Guid.NewGuid().ToString("N"));
         idle.LastAction = DateTimeOffset.Now.AddHours(-1);
@@ -253,9 +254,9 @@ public class MaintenanceNewsTests : IClassFixture<AdminServer>
 
         foreach (var history in new[] { "GetActivityHistory", "GetActiveUsersHistory" })
         {
-            await Helpers.Eventually(async () => (await _s.Factory.CreateClient().GetFromJsonAsync<JsonElement>($"/api/InstanceStatistics/{history}")).GetArrayLength() > 0);
+            await Helpers.Eventually(async () => (await _s.Admin.GetFromJsonAsync<JsonElement>($"/api/InstanceStatistics/{history}")).GetArrayLength() > 0);
             var from = Uri.EscapeDataString(DateTimeOffset.Now.AddHours(1).ToString("o"));
-            Assert.Equal(0, (await _s.Factory.CreateClient().GetFromJsonAsync<JsonElement>($"/api/InstanceStatistics/{history}?from={from}")).GetArrayLength());
+            Assert.Equal(0, (await _s.Admin.GetFromJsonAsync<JsonElement>($"/api/InstanceStatistics/{history}?from={from}")).GetArrayLength());
         }
     }
 

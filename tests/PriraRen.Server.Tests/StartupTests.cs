@@ -77,6 +77,13 @@ public class StartupTests : IClassFixture<DesktopServer>
     }
 
     [Fact]
+    public async Task DevelopmentModeStartsWithScopeValidation()
+    {
+        using var factory = new ServerFactory(("ASPNETCORE_ENVIRONMENT", "Development"));
+        Assert.Equal("true", await factory.CreateClient().GetStringAsync("/api/version/isDbVersionCompatible"));
+    }
+
+    [Fact]
     public async Task DockerModeMigratesThePostgresDatabase()
     {
         var server = Environment.GetEnvironmentVariable("PRIRAREN_TEST_PG") ?? "Host=localhost;Username=priraren;Password=priraren";

@@ -85,14 +85,17 @@ public class XmlStyleDefinition
     }
 
     /// <summary>
-    /// The copy takes only name and font string; the Font object is not copied.
+    /// The copy takes only name and font string with its parts; the Font object is not copied.
     /// </summary>
     public XmlStyleDefinition Clone()
     {
         return new XmlStyleDefinition
                {
                    Name = Name,
-                   FontString = FontString,
+                   PlainFontString = PlainFontString,
+                   FontFamily = FontFamily,
+                   FontSize = FontSize,
+                   FontWeight = FontWeight,
                };
     }
 }

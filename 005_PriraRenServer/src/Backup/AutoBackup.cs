@@ -99,6 +99,10 @@ namespace PriraRen.Server.Backup
                         _logger.LogError(fex, "Notfallsicherung fehlgeschlagen");
                     }
                 }
+                else
+                {
+                    throw;
+                }
             }
             return backupFileName;
         }

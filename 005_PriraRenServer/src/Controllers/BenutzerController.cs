@@ -61,10 +61,11 @@ namespace PriraRen.Server.Controllers
 
 
         [HttpDelete]
+        [RenvodorAuthorize]
         [Route("delete")]
         public void DeleteBenutzer(Guid idUser)
         {
-            if(_electronService.IsElectronActive) {
+            if(_electronService.IsElectronActive && idUser == HttpContext.GetBenutzer().Id) {
                 _benutzerService.DeleteUser(idUser);
             }
         }

@@ -6,6 +6,7 @@ namespace PriraRen.Server.Controllers
 {
     [Route( "api/[controller]/[action]" )]
     [ApiController]
+    [RenvodorAuthorize]
     public class InstanceStatisticsController : ControllerBase
     {
         private readonly InstanceStatisticsService _infoService;

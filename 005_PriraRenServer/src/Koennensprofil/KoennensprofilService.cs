@@ -208,7 +208,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
                 }
             }
         }
-        catch (Exception)
+        // A failed download is not taken for an empty header list: DownloadRaster would store it.
+        catch (Exception e) when (e is not HttpRequestException and not TaskCanceledException)
         {
         }
         result.Headers = headers;
@@ -347,7 +348,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
             Console.WriteLine("bereich: " + key);
             kpItems = [.. csv.GetRecords<KPItem>()];
         }
-        catch (Exception)
+        // A failed download is not taken for an empty area: the callers would store it over the raster.
+        catch (Exception e) when (e is not HttpRequestException and not TaskCanceledException)
         {
         }
         result.KpItems = kpItems;
@@ -646,9 +648,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         else
         {
             var klassenstufe = currentZeugnissatz.GetKlassenstufeCode();
-            // This lookup does not filter by owner, so it can pick up another teacher's raster for
-            // the same grade and customer number.
-            var localRaster = _context.BenutzerKPRasters.FirstOrDefault(r => r.Klassenstufe == klassenstufe && r.Kundennummer == currentZeugnissatz.Jahrgang.Kundennummer);
+            var localRaster = _context.BenutzerKPRasters.FirstOrDefault(r => r.Klassenstufe == klassenstufe && r.BesitzerId == user.Id && r.Kundennummer == currentZeugnissatz.Jahrgang.Kundennummer);
             // The local raster is copied into the report set only when its raster or header
             // version differs from the one the report set holds.
             if (localRaster != null && (currentZeugnissatz.Content.Raster?.Version != localRaster.Raster.Version || currentZeugnissatz.Content.Raster?.HeadersVersion != localRaster.Raster.HeadersVersion))
@@ -679,7 +679,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
             klassenstufe,
             BundeslandType.Parse(bundesland).ShortCut
         ));
-        // Unlike the item download, failures here are not caught, so an unreachable server makes
+        // As in the item download, a failed call is not caught, so an unreachable server makes
         // UploadRaster throw before anything is sent.
         var data = await HttpService.Instance.HttpClient.GetByteArrayAsync(uri);
         var memoryStream = new MemoryStream(data);

@@ -104,8 +104,6 @@ public class AuthService
       return new LoginResponse { ResultCode = LoginResultCode.HasPendingEmailChange, Benutzer = new Benutzer { Id = user.Id, PendingEmail = user.PendingEmail } };
     }
 
-    Signin(user, credentials);
-
     if (!user.AccountActivated && !user.IsLegacyAccount)
     {
       return new LoginResponse { ResultCode = LoginResultCode.NotActivated, Benutzer = new Benutzer { Id = user.Id } };
@@ -115,6 +113,8 @@ public class AuthService
     {
       return new LoginResponse { ResultCode = LoginResultCode.AnotherSessionExists };
     }
+
+    Signin(user, credentials);
 
     if (user.RefreshToken is not null && credentials.ResetOtherSession && !string.IsNullOrEmpty(user.ConnectionId))
     {

@@ -27,7 +27,7 @@ namespace PriraRen.Server.Service
         private const string PipeName = @"\\.\PriraRenHost";
         private const string PipeNameNonWin = "/tmp/PriraRenHost";
 
-        bool locked = false;
+        readonly object writeLock = new();
 
         private StreamReader? _reader;
         private StreamWriter? _writer;
@@ -166,20 +166,12 @@ namespace PriraRen.Server.Service
 
         private void Write(Electron.IElectronCommand cmd)
         {
-            // The plain bool flag only guards against overlapping writes; the delay is not
-            // awaited, so this loop spins.
-            while (locked)
-                Task.Delay(100);
-            locked = true;
-            try
+            // One writer at a time, so the heartbeat and another message never interleave.
+            lock (writeLock)
             {
                 // Each message is a JSON object followed by "|" on its own line.
                 _writer?.WriteLine(JObject.FromObject(cmd, Electron.Base.JsonSerializer) + "|");
                 _writer?.Flush();
-            }
-            finally
-            {
-                locked = false;
             }
         }
 

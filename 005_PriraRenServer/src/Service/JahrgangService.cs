@@ -46,6 +46,7 @@ namespace PriraRen.Server.Service
 
             var raster = _context.BenutzerKPRasters.FirstOrDefault(r =>
                 r.Klassenstufe == zeugnissatz.GetKlassenstufeCode()
+                && r.BesitzerId == benutzer.Id
                 && r.Kundennummer == zeugnissatz.Jahrgang.Kundennummer
             );
 
@@ -217,7 +218,7 @@ namespace PriraRen.Server.Service
         {
             _licenseRestrictionService.EnsureWritable(zeugnissatz.Jahrgang.Kundennummer, "Das Weiterfuehren von Zeugnissen");
 
-            var transaction = _context.Database.BeginTransaction();
+            using var transaction = _context.Database.BeginTransaction();
 
             try
             {
@@ -285,6 +286,7 @@ namespace PriraRen.Server.Service
 
                 var raster = _context.BenutzerKPRasters.FirstOrDefault(r =>
                     r.Klassenstufe == zeugnissatz.GetKlassenstufeCode()
+                    && r.BesitzerId == benutzer.Id
                     && r.Kundennummer == zeugnissatz.Jahrgang.Kundennummer
                 );
 
@@ -307,7 +309,9 @@ namespace PriraRen.Server.Service
             }
             catch (Exception)
             {
-                transaction.Rollback();
+                // After the commit (a failed raster step) there is nothing left to roll back.
+                if (_context.Database.CurrentTransaction != null)
+                    transaction.Rollback();
                 throw;
             }
         }

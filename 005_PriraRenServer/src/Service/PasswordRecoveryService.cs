@@ -357,8 +357,8 @@ namespace PriraRen.Server.Service
                     // Access Error Response
                     HttpWebResponse? response = (e.Error as WebException)?.Response as HttpWebResponse;
 
-                    // Only HTTP error responses are read and sent to the client. Other failures,
-                    // and an empty successful result, send no message.
+                    // An HTTP error response is read and sent to the client; other failures, and an
+                    // empty successful result, are sent with their message.
                     if (response != null)
                     {
                         Stream stream = response.GetResponseStream();
@@ -367,6 +367,10 @@ namespace PriraRen.Server.Service
                         string errorResult = reader.ReadToEnd();
 
                         Notify("PasswordChangeSignatureRequested", "Fehler bei der Validierung ... " + errorResult, false, args.ConnectionId);
+                    }
+                    else
+                    {
+                        Notify("PasswordChangeSignatureRequested", "Fehler bei der Validierung ... " + e.Error?.Message, false, args.ConnectionId);
                     }
                 }
             }

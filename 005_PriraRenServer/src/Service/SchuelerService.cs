@@ -38,7 +38,7 @@ public class SchuelerService
         var oldSchueler = _context.Find<SchuelerContainer>(schueler.Id);
         if ((oldSchueler != null) && !oldSchueler.Equals(schueler))
         {
-            _context.Update(schueler);
+            _context.Entry(oldSchueler).CurrentValues.SetValues(schueler);
             result = true;
         }
         _context.SaveChanges();

@@ -544,7 +544,7 @@ public static class ConverterExtension
             _ when old.StartsWith("*") => new Note { Typ = "Stern", Suffix = old.Substring(1) },
             _ when old.StartsWith("teilg") => new Note { Typ = "Teilgenommen", Suffix = old.Substring(5) },
             _ when old.StartsWith("nteil") => new Note { Typ = "NichtTeilgenommen", Suffix = old.Substring(5) },
-            _ when Enumerable.Range(4, 25).Select(i => (float)i / 4).Select(i => i.ToString(CultureInfo.GetCultureInfo("de-DE"))).Any(i => old == i) => 
+            _ when Enumerable.Range(4, 21).Select(i => (float)i / 4).Select(i => i.ToString(CultureInfo.GetCultureInfo("de-DE"))).Any(i => old == i) => 
                 new Note { Typ = "Wert", Wert = WertBWTo15(float.Parse(old, CultureInfo.GetCultureInfo("de-DE"))), Suffix = "" },
             _ when Enumerable.Range(0, 16).Any(i => old.StartsWith($"{i:00}")) => 
                 new Note { Typ = "Wert", Wert = int.Parse(old.Substring(0, 2)), Suffix = old.Substring(2) },

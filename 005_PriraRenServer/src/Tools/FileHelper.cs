@@ -36,8 +36,7 @@ public static class FileHelper
         {
             if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
-                // cmd treats & as a command separator; escaping keeps query strings intact.
-                url = url.Replace("&", "^&");
+                // The shell opens the URL itself, without cmd, so the query string stays as it is.
                 Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
             }
             else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))

@@ -37,15 +37,15 @@ namespace PriraRen.Server.Transfer.Export
                     return null;
 
                 wr.CookieContainer = new CookieContainer();
-                // The cookie domain is taken from the URL authority so it is sent to that host.
-                wr.CookieContainer.Add(new Cookie(comps[0], comps[1]) { Domain = new Uri(url).Authority });
+                // The cookie domain is the URL's host (without a port) so it is sent to that host.
+                wr.CookieContainer.Add(new Cookie(comps[0], comps[1]) { Domain = new Uri(url).Host });
             }
             
             wr.ContentType = "multipart/form-data; boundary=" + boundary;
             wr.Method = "POST";
             wr.KeepAlive = true;
 
-            var rs = wr.GetRequestStream();
+            using var rs = wr.GetRequestStream();
 
             const string formdataTemplate = "Content-Disposition: form-data; name=\"{0}\"\r\n\r\n{1}";
             foreach (string key in nvc.Keys)

@@ -116,6 +116,7 @@ namespace PriraRen.Server.Transfer.Import
             {
                 _logger.LogError(e, "Könnensprofil übernahme gescheitert");
                 _context.Database.RollbackTransaction();
+                throw;
             }
         }
 
@@ -303,8 +304,8 @@ namespace PriraRen.Server.Transfer.Import
                 var encryptedFxmlEntry = archive.GetEntry(filename + ".fxml");
                 if (encryptedFxmlEntry is not null)
                 {
-                    var stream = encryptedFxmlEntry.Open();
-                    var ms = new MemoryStream();
+                    using var stream = encryptedFxmlEntry.Open();
+                    using var ms = new MemoryStream();
                     stream.CopyTo(ms);
                     var entryBytes = ms.ToArray();
 
@@ -315,8 +316,8 @@ namespace PriraRen.Server.Transfer.Import
                 var encryptedSxmlEntry = archive.GetEntry(filename + ".sxml");
                 if (encryptedSxmlEntry is not null)
                 {
-                    var stream = encryptedSxmlEntry.Open();
-                    var ms = new MemoryStream();
+                    using var stream = encryptedSxmlEntry.Open();
+                    using var ms = new MemoryStream();
                     stream.CopyTo(ms);
                     var entryBytes = ms.ToArray();
 

@@ -52,8 +52,8 @@ namespace PriraRen.Server.Transfer.ImportTextbausteine
                 {
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
-                        Stream entryStream = entry.Open();
-                        StreamReader reader = new StreamReader(entryStream);
+                        using Stream entryStream = entry.Open();
+                        using StreamReader reader = new StreamReader(entryStream);
                         // The entry name without its folder path becomes the snippet's short name,
                         // so the file name inside the zip is what identifies the snippet.
                         string shortName = entry.Name;
@@ -126,8 +126,8 @@ namespace PriraRen.Server.Transfer.ImportTextbausteine
                 var tbEntries = archive.Entries.Where(e => e.FullName.StartsWith("Textbausteine"));
                 foreach (ZipArchiveEntry entry in tbEntries)
                 {
-                    Stream entryStream = entry.Open();
-                    StreamReader reader = new StreamReader(entryStream);
+                    using Stream entryStream = entry.Open();
+                    using StreamReader reader = new StreamReader(entryStream);
                     string shortName = entry.Name;
                     string content = reader.ReadToEnd();
                     BenutzerTextbaustein textbaustein = new BenutzerTextbaustein(benutzer, shortName, content);
