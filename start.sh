@@ -15,5 +15,5 @@ if [ "${AutoBackup__StorageProvider:-}" = S3 ]; then
     until curl -sf -X PUT "${AutoBackup__S3Endpoint%/}/$AutoBackup__S3BucketName" >/dev/null; do sleep 0.5; done
 fi
 trap 'kill $stubs ${s3:-} 2>/dev/null' EXIT
-cd 005_PriraRenServer/bin/Debug/net10.0
+cd PriraRen.Server/bin/Debug/net10.0
 dotnet PriraRen.Server.dll "$@"

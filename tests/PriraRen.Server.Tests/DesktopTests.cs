@@ -39,7 +39,7 @@ public sealed class ShellRun : IDisposable
         var root = StubServicesProcess.RepositoryRoot;
         var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
         foreach (var arg in new[] { Path.Combine(root, "stubs/ElectronHost/bin/Debug/net10.0/ElectronHost.dll"), "--pipeid", PipeId,
-                     "--serverport", port.ToString(), "--server", Path.Combine(root, "005_PriraRenServer/bin/Debug/net10.0/PriraRen.Server.dll") })
+                     "--serverport", port.ToString(), "--server", Path.Combine(root, "PriraRen.Server/bin/Debug/net10.0/PriraRen.Server.dll") })
             start.ArgumentList.Add(arg);
         start.Environment["FzConfig__BasePath"] = BasePath;
         _host = Process.Start(start)!;

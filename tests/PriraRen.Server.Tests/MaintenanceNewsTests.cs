@@ -353,7 +353,7 @@ public class NewsWebApiTests
         await admin.PostAsync($"/api/news/{(int)(await created.JsonAsync())["id"]!}/publish", null);
 
         var desktopPort = Helpers.FreePort();
-        var folder = Path.Combine(StubServicesProcess.RepositoryRoot, "005_PriraRenServer/bin/Debug/net10.0");
+        var folder = Path.Combine(StubServicesProcess.RepositoryRoot, "PriraRen.Server/bin/Debug/net10.0");
         var start = new ProcessStartInfo("dotnet", $"PriraRen.Server.dll --serverport {desktopPort}") { WorkingDirectory = folder };
         start.Environment["FzConfig__BasePath"] = Path.Combine(Path.GetTempPath(), "priraren-test-" + Guid.NewGuid().ToString("N"));
         start.Environment["FzConfig__UseNewsWebApi"] = "true";
