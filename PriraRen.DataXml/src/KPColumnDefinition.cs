@@ -35,10 +35,10 @@ public class KPColumnDefinition
     /// </summary>
     public string Serialize()
     {
-        var xsz = new XmlSerializer(typeof(KPColumnDefinition));
-        using var sww = new Utf8StringWriter();
-        xsz.Serialize(sww, this);
-        return sww.ToString();
+        var serializer = new XmlSerializer(typeof(KPColumnDefinition));
+        using var writer = new Utf8StringWriter();
+        serializer.Serialize(writer, this);
+        return writer.ToString();
     }
 
     /// <summary>
@@ -47,8 +47,8 @@ public class KPColumnDefinition
     /// </summary>
     public static KPColumnDefinition? Deserialize(string s)
     {
-        var xsz = new XmlSerializer(typeof(KPColumnDefinition));
-        using var srd = new StringReader(s);
-        return (KPColumnDefinition?)xsz.Deserialize(srd);
+        var serializer = new XmlSerializer(typeof(KPColumnDefinition));
+        using var reader = new StringReader(s);
+        return (KPColumnDefinition?)serializer.Deserialize(reader);
     }
 }

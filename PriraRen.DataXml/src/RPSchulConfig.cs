@@ -39,11 +39,10 @@ public class RPSchulConfig
 
 	public static RPSchulConfig DefaultConfig()
 	{
-		RPSchulConfig result = new RPSchulConfig()
+		return new RPSchulConfig()
 		{
 			Version = RPSchulConfig.CurrentVersion,
 		};
-		return result;
 	}
 
 	/// <summary>
@@ -65,19 +64,18 @@ public class RPSchulConfig
 			return result;
 		}
 
-		XmlSerializer ds = new XmlSerializer(typeof(RPSchulConfig));
+		XmlSerializer deserializer = new XmlSerializer(typeof(RPSchulConfig));
 		using (var reader = new StringReader(configAsString))
 		{
-            var config = (RPSchulConfig?)ds.Deserialize(reader);
-            // Any Version above CurrentVersion (0) comes from a newer format with settings this
+            var config = (RPSchulConfig?)deserializer.Deserialize(reader);
+            // Any Version above CurrentVersion comes from a newer format with settings this
             // code cannot handle, so it is rejected rather than loaded with parts missing.
-            if (config != null && config.Version > 0)
+            if (config != null && config.Version > CurrentVersion)
             {
                 // We have a newer version and don't know all the configs
                 throw new VersionException();
             }
-            result = config!;
-            return result;
+            return config!;
         }
 	}
 }
