@@ -50,7 +50,7 @@ public class SqliteContext : ContentContext, IApplicationDbContext
 
     /// <summary>
     /// THIS IS THE COMPLEMENT FOR MIGRATION SCRIPT 
-    /// Microsoft.EntityFrameworkCore.Infrastructure.DesignTimeDbContextFactory
+    /// Microsoft.EntityFrameworkCore.Design.IDesignTimeDbContextFactory
     /// </summary>
     protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
     {
