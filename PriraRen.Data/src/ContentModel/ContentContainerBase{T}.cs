@@ -55,18 +55,17 @@ namespace PriraRen.Server.ContentModel
                 return;
             }
             //we merge the content into the existing string
-            JObject contentJsonedJObject = JObject.Parse(JsonConvert.SerializeObject(Content, settings));
+            JObject contentJObject = JObject.Parse(JsonConvert.SerializeObject(Content, settings));
             JObject contentStringJObject = JObject.Parse(ContentString);
             // Keys missing from the new content keep their stored values, arrays are replaced
             // wholesale, and explicit nulls overwrite. Example: stored {"a":1,"b":[1,2]} merged
             // with {"b":[3],"c":null} gives {"a":1,"b":[3],"c":null}.
-            contentStringJObject.Merge(contentJsonedJObject, new JsonMergeSettings
+            contentStringJObject.Merge(contentJObject, new JsonMergeSettings
             {
                 MergeArrayHandling = MergeArrayHandling.Replace,
                 MergeNullValueHandling = MergeNullValueHandling.Merge
             });
-            var mergedContentString = JsonConvert.SerializeObject(contentStringJObject, settings);
-            ContentString = mergedContentString;
+            ContentString = JsonConvert.SerializeObject(contentStringJObject, settings);
         }
     }
 }

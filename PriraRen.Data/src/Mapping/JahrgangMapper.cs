@@ -177,14 +177,14 @@ public static class JahrgangMapper
     /// </summary>
     public static JahrgangScopeDto ToScopeIncludeZeugnisse(this ZeugnissatzContainer zeugnissatz)
     {
-        var scope1 = new JahrgangScopeDto()
+        var scope = new JahrgangScopeDto()
                      {
                          Jahrgaenge = { zeugnissatz.Jahrgang },
                          Zeugnissaetze = { zeugnissatz }
                      };
-        scope1.Schuelers.AddRange(zeugnissatz.Jahrgang.Schuelers);
-        scope1.Zeugnisse.AddRange(zeugnissatz.Zeugnisse);
-        return scope1;
+        scope.Schuelers.AddRange(zeugnissatz.Jahrgang.Schuelers);
+        scope.Zeugnisse.AddRange(zeugnissatz.Zeugnisse);
+        return scope;
     }
 
     /// <summary>

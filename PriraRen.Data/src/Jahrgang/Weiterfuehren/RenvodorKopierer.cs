@@ -34,12 +34,12 @@ namespace PriraRen.Server.Jahrgang.Weiterfuehren
         /// </summary>
         protected static bool HasSetter(System.Reflection.PropertyInfo propertyInfo)
         {
-            bool hasAttribute = true;
+            bool hasSetter = true;
             if (propertyInfo.GetSetMethod() == null)
             {
-                hasAttribute = false;
+                hasSetter = false;
             }
-            return hasAttribute;
+            return hasSetter;
         }
 
         /// <summary>

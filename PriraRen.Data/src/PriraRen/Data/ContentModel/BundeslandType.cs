@@ -13,9 +13,9 @@ public class BundeslandType
 
     public string Iso { get; }
 
-    BundeslandType(string value, string text, string iso)
+    BundeslandType(string shortcut, string text, string iso)
     {
-        this.shortcut = value;
+        this.shortcut = shortcut;
         this.text = text;
         this.Iso =iso;
     }

@@ -41,8 +41,7 @@ public static class StringEncryptionHelper
             csEncrypt.Write(plainTextBytes, 0, plainTextBytes.Length);
             // Without FlushFinalBlock the last padded block is never written and decryption fails.
             csEncrypt.FlushFinalBlock();
-            var cipherTextBytes = msEncrypt.ToArray();
-            return cipherTextBytes;
+            return msEncrypt.ToArray();
 
         }
     }
@@ -73,19 +72,17 @@ public static class StringEncryptionHelper
 
                 using MemoryStream msDecrypt = new(cipherTextBytes);
 
-                byte[] t = new byte[1];
+                byte[] versionByte = new byte[1];
 
-                _ = msDecrypt.Read(t, 0, 1);
+                _ = msDecrypt.Read(versionByte, 0, 1);
                 // The version is read back here but never checked.
-                version = t[0];
+                version = versionByte[0];
 
-                byte[] bIV = new byte[16];
-                _ = msDecrypt.Read(bIV, 0, 16);
-                var ivStringBytes = bIV;
+                byte[] ivStringBytes = new byte[16];
+                _ = msDecrypt.Read(ivStringBytes, 0, 16);
 
-                byte[] bSalt = new byte[16];
-                _ = msDecrypt.Read(bSalt, 0, 16);
-                var saltStringBytes = bSalt;
+                byte[] saltStringBytes = new byte[16];
+                _ = msDecrypt.Read(saltStringBytes, 0, 16);
 
                 var password = new PasswordDeriveBytes(passPhrase, saltStringBytes);
                 var keyBytes = password.GetBytes(keysize / 8);
@@ -96,8 +93,7 @@ public static class StringEncryptionHelper
                 using var ms = new MemoryStream();
                 csDecrypt.CopyTo(ms);
                 var plainTextBytes = ms.ToArray();
-                var plainText = Encoding.UTF8.GetString(plainTextBytes);
-                return plainText;
+                return Encoding.UTF8.GetString(plainTextBytes);
 
             }
             catch (CryptographicException)
