@@ -44,7 +44,7 @@ namespace PriraRen.Server.ContentModel
             _userAccessor = userAccessor;
             // The switch is process-wide and only takes effect if set before Npgsql handles its
             // first timestamp.
-            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true); ;
+            AppContext.SetSwitch("Npgsql.EnableLegacyTimestampBehavior", true);
         }
 
         protected override void OnModelCreating(ModelBuilder modelBuilder)

@@ -209,7 +209,7 @@ public class HEStyler : IStyler
         baseStyles.Add(style);
 
         style = new StyleDefinition();
-        style.Name = Enum.GetName(typeof(ZeugnisFont), ZeugnisFont.Koennensprofil_Text) ?? "Koennensprofil_Text)";
+        style.Name = Enum.GetName(typeof(ZeugnisFont), ZeugnisFont.Koennensprofil_Text) ?? "Koennensprofil_Text";
         // 8.25 pt is 11 px at 96 pixels per inch (8.25 × 96 / 72 = 11).
         style.FontSize = 8.25;
         style.FontSizeUnit = "pt";

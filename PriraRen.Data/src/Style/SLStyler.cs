@@ -253,7 +253,7 @@ public class SLStyler : IStyler
             FontFamily = "Saar-Regular",
         };
         styles.Add(style);
-        // The list holds twenty styles, in the order they were added.
+        // The list holds twenty-two styles, in the order they were added.
         return styles;
     }
 }

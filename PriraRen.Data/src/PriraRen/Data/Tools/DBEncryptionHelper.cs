@@ -43,9 +43,7 @@ public static class DBEncryptionHelper
         if (user == null)
             throw new InvalidOperationException("Benutzer nicht initialisiert");
 
-        using System.IO.StringReader reader = new(StringEncryptionHelper.Decrypt(v, user.EncryptionKey));
-
-        return JsonConvert.DeserializeObject<T>(reader.ReadToEnd())!;
+        return JsonConvert.DeserializeObject<T>(StringEncryptionHelper.Decrypt(v, user.EncryptionKey))!;
 
 
     }
@@ -76,8 +74,7 @@ public static class DBEncryptionHelper
         var user = _userAccessor.GetUser();
         if (user == null)
             throw new InvalidOperationException("Benutzer nicht initialisiert");
-        using System.IO.StringReader reader = new(StringEncryptionHelper.Decrypt(v, user.EncryptionKey));
-        return reader.ReadToEnd();
+        return StringEncryptionHelper.Decrypt(v, user.EncryptionKey);
 
     }
 }
