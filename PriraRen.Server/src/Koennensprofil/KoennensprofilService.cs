@@ -32,20 +32,17 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
     public async Task<KPRaster> LoadRaster(Benutzer user, string bundesland, string kundennummer, Guid idZeugnissatz)
     {
         var zeugnissatz = _context.Zeugnissaetze.First(z => z.Id == idZeugnissatz);
-        var result = await LoadRaster(user, bundesland, kundennummer, zeugnissatz);
-        return result;
+        return await LoadRaster(user, bundesland, kundennummer, zeugnissatz);
     }
 
     public async Task<KPRaster> LoadRaster(Benutzer user, string bundesland, string kundennummer, ZeugnissatzContainer zeugnissatz)
     {
-        var result = await LoadRaster(user, bundesland, kundennummer, zeugnissatz.GetKlassenstufeCode());
-        return result;
+        return await LoadRaster(user, bundesland, kundennummer, zeugnissatz.GetKlassenstufeCode());
     }
 
     public async Task<BenutzerKPRaster> LoadLocalRaster(Benutzer user, Schullizenz schullizenz, string klassenstufe)
     {
-        var raster = await LoadLocalRaster(user, schullizenz.Bundesland, schullizenz.Kundennummer, klassenstufe);
-        return raster;
+        return await LoadLocalRaster(user, schullizenz.Bundesland, schullizenz.Kundennummer, klassenstufe);
     }
 
     public async Task<BenutzerKPRaster> LoadLocalRaster(Benutzer user, string bundesland, string kundennummer, string klassenstufe)
@@ -102,9 +99,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
 
     public async Task<BenutzerKPRaster> DownloadRaster(Benutzer user, Guid? idJahrgang)
     {
-        var idJg = _context.Jahrgaenge.Include(j => j.Zeugnissaetze).First(j => j.Id == idJahrgang);
-        var raster = await DownloadRaster(user, idJg.Bundesland, idJg.Kundennummer, idJg.GetCurrentZeugnissatz().GetKlassenstufeCode());
-        return raster;
+        var jahrgang = _context.Jahrgaenge.Include(j => j.Zeugnissaetze).First(j => j.Id == idJahrgang);
+        return await DownloadRaster(user, jahrgang.Bundesland, jahrgang.Kundennummer, jahrgang.GetCurrentZeugnissatz().GetKlassenstufeCode());
     }
 
     public async Task<BenutzerKPRaster> DownloadRaster(Benutzer user, string bundesland, string kundennummer, string klassenstufe)
@@ -135,7 +131,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
             dbRaster.Raster.Headers.Clear();
             var headercol = await LoadHeader(user, bundesland, klassenstufe);
             dbRaster.Raster.Headers.AddRange(headercol.Headers);
-            dbRaster.Raster.HeadersVersion = headercol.version;
+            dbRaster.Raster.HeadersVersion = headercol.Version;
             dbRaster.Raster.Version = Guid.NewGuid().ToString();
         }
         _context.Entry(dbRaster).State = EntityState.Modified;
@@ -143,7 +139,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         return dbRaster;
     }
 
-    public record struct LoadHeaderResult(List<string> Headers, int? version);
+    public record struct LoadHeaderResult(List<string> Headers, int? Version);
 
     private async Task<LoadHeaderResult> LoadHeader(Benutzer user, string bundesland, string klassenstufe)
     {
@@ -178,9 +174,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         try
         {
             var downloadedFileContent = await HttpService.Instance.HttpClient.GetStringAsync(uri);
-            var text = downloadedFileContent;
-            var csvText = text;
-            result.version = null;
+            var csvText = downloadedFileContent;
+            result.Version = null;
             // The response may begin with "version:<n>|" before the payload. If the prefix cannot
             // be parsed, the version stays null while the text keeps its prefix. A version of -1
             // means there is none.
@@ -193,8 +188,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
                         downloadedFileContent.IndexOf('|') - downloadedFileContent.IndexOf(':') - 1
                     );
                     csvText = csvText.Substring(csvText.IndexOf('|') + 1);
-                    result.version = int.Parse(versionText);
-                    if (result.version == -1) result.version = null;
+                    result.Version = int.Parse(versionText);
+                    if (result.Version == -1) result.Version = null;
                 }
                 catch (Exception)
                 {
@@ -244,7 +239,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         // the result is not fixed; every Index is 0.
         await Parallel.ForEachAsync(kpiFaecher.ToList(), async (fach, token) =>
         {
-            var kPFach = new KPFach
+            var kpFach = new KPFach
             {
                 Key = fach.Key,
                 Index = 0
@@ -265,10 +260,10 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
 
                 if (loadFromServer)
                 {
-                    var kpItemsReslt = await LoadKPItems(kundennummer, key, klassenstufe, bula);
+                    var kpItemsResult = await LoadKPItems(kundennummer, key, klassenstufe, bula);
                     kpBereich.Items ??= [];
-                    kpBereich.Items.AddRange(kpItemsReslt.KpItems);
-                    kpBereich.Version = kpItemsReslt.version;
+                    kpBereich.Items.AddRange(kpItemsResult.KpItems);
+                    kpBereich.Version = kpItemsResult.Version;
                 }
                 else
                 {
@@ -279,8 +274,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
                 bereiche.Add(kpBereich);
             });
 
-            kPFach.Bereiche = bereiche.ToList();
-            faecher.Add(kPFach);
+            kpFach.Bereiche = bereiche.ToList();
+            faecher.Add(kpFach);
         });
 
         raster.Faecher = faecher.ToList();
@@ -288,7 +283,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         return raster;
     }
 
-    public record struct LoadKPItemsResult(List<KPItem> KpItems, int? version);
+    public record struct LoadKPItemsResult(List<KPItem> KpItems, int? Version);
 
     public async Task<LoadKPItemsResult> LoadKPItems(string kundennummer, string key, string klassenstufe, string bundesland, string funktion = "published")
     {
@@ -322,9 +317,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         {
             var downloadedFileContent = await HttpService.Instance.HttpClient.GetStringAsync(uri);
 
-            var text = downloadedFileContent;
-            var csvText = text;
-            result.version = null;
+            var csvText = downloadedFileContent;
+            result.Version = null;
             if (downloadedFileContent.StartsWith("version:"))
             {
                 try
@@ -334,8 +328,8 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
                         downloadedFileContent.IndexOf('|') - downloadedFileContent.IndexOf(':') - 1
                     );
                     csvText = csvText.Substring(csvText.IndexOf('|') + 1);
-                    result.version = int.Parse(versionText);
-                    if (result.version == -1) result.version = null;
+                    result.Version = int.Parse(versionText);
+                    if (result.Version == -1) result.Version = null;
                 }
                 catch (Exception)
                 {
@@ -366,8 +360,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         if (kpFach == null) return null;
         var kpBereiche = kpFach.Bereiche;
         if (kpBereiche == null) return null;
-        var kpBereich = kpBereiche.FirstOrDefault(b => b.Key == bereich.Key);
-        return kpBereich;
+        return kpBereiche.FirstOrDefault(b => b.Key == bereich.Key);
     }
 
 
@@ -376,8 +369,7 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         if (raster == null) return null;
         var kpFaecher = raster.Faecher;
         if (kpFaecher == null) return null;
-        var kpFach = kpFaecher.ToList().FirstOrDefault(f => f.Key == fach.Key);
-        return kpFach;
+        return kpFaecher.ToList().FirstOrDefault(f => f.Key == fach.Key);
     }
 
 
@@ -623,16 +615,16 @@ public class KoennensprofilService(ILogger<KoennensprofilService> logger, IAppli
         var fachBereich = bereich == null ? fach : fach + "_" + bereich;
         var kpBereichAlt = KPMapping.NewToOldKPBereich(fachBereich, bundesland);
         // The key falls back to the new-style name when there is no old-style mapping.
-        var kpItemsReslt = await LoadKPItems(kundennummer, kpBereichAlt ?? fachBereich, klassenstufe, bundesland, "common");
-        return kpItemsReslt.KpItems ?? [];
+        var kpItemsResult = await LoadKPItems(kundennummer, kpBereichAlt ?? fachBereich, klassenstufe, bundesland, "common");
+        return kpItemsResult.KpItems ?? [];
     }
 
     public async Task<List<KPItem>> LoadEigeneKpItems(string kundennummer, string bundesland, string klassenstufe, string fach, string? bereich)
     {
         var fachBereich = bereich == null ? fach : fach + "_" + bereich;
         var kpBereichAlt = KPMapping.NewToOldKPBereich(fachBereich, bundesland);
-        var kpItemsReslt = await LoadKPItems(kundennummer, kpBereichAlt, klassenstufe, bundesland, "eigene");
-        return kpItemsReslt.KpItems;
+        var kpItemsResult = await LoadKPItems(kundennummer, kpBereichAlt, klassenstufe, bundesland, "eigene");
+        return kpItemsResult.KpItems;
     }
 
 

@@ -62,8 +62,8 @@ namespace PriraRen.Server.Reports
         public ICollection<ReportJahrgangSelectionOptionDto> GetJahrgangSelectionOptions(Benutzer user)
         {
             List<ReportJahrgangSelectionOptionDto> result = new List<ReportJahrgangSelectionOptionDto>();
-            List<JahrgangContainer> jahrgangenlist = _context.Jahrgaenge.Include(j => j.Zeugnissaetze).ToList();
-            jahrgangenlist.ForEach(j => {
+            List<JahrgangContainer> jahrgaenge = _context.Jahrgaenge.Include(j => j.Zeugnissaetze).ToList();
+            jahrgaenge.ForEach(j => {
                 ReportJahrgangSelectionOptionDto option = new ReportJahrgangSelectionOptionDto()
                 {
                     Id = j.Id.ToString(),

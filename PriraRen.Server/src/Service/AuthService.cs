@@ -66,14 +66,14 @@ public class AuthService
   public async Task<LoginResponse> AuthenticateAsync(LoginCredentials credentials, string ipAddress, bool hasDisclaimerConfirmed, CancellationToken cancellationToken = default)
   {
     var passwordHash = PasswordHelper.ComputePasswordHash(credentials.Password);
-    var benutzerPendingEmails = await _context.Benutzers
+    var benutzerWithPendingEmail = await _context.Benutzers
             .Where(b => b.PasswortHash == passwordHash &&
                         b.PendingEmail != null &&
                         b.PendingEmail.ToLower() == credentials.Username.ToLower() &&
                         b.PendingEmailExpiresAt > DateTime.UtcNow)
             .FirstOrDefaultAsync(cancellationToken);
 
-    if (benutzerPendingEmails is not null)
+    if (benutzerWithPendingEmail is not null)
     {
       return new LoginResponse { ResultCode = LoginResultCode.EmailChangePending };
     }

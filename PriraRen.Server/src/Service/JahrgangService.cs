@@ -150,14 +150,12 @@ namespace PriraRen.Server.Service
 
         public JahrgangContainer? GetJahrgang(Guid idJahrgang, Benutzer benutzer)
         {
-            var jahrgang = _context.Jahrgaenge
+            return _context.Jahrgaenge
                 .Where(j => j.Id == idJahrgang)
                 .Include(j => j.Schuelers)
                 .Include(j => j.Zeugnissaetze)
                 .ThenInclude(z => z.Zeugnisse)
                 .FirstOrDefault();
-
-            return jahrgang;
         }
 
         public async Task<bool> CheckForRasterUpdate(
@@ -174,15 +172,13 @@ namespace PriraRen.Server.Service
 
             if (zeugnissatz == null) return false;
 
-            var updateAvailable = await _koennensprofilService.CheckForRasterUpdate(
+            return await _koennensprofilService.CheckForRasterUpdate(
                 benutzer,
                 bundesland,
                 kundennummer,
                 zeugnissatz,
                 "published"
             );
-
-            return updateAvailable;
         }
 
         public async Task UpdateZeugnissatzRaster(
@@ -300,7 +296,7 @@ namespace PriraRen.Server.Service
                     );
                 }
 
-                ZeugnissatzContainer container = await _koennensprofilService.ApplyRaster(
+                await _koennensprofilService.ApplyRaster(
                     benutzer,
                     zeugnissatz.Jahrgang.Bundesland,
                     zeugnissatz.Jahrgang.Kundennummer,

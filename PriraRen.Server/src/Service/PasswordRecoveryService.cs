@@ -170,23 +170,23 @@ namespace PriraRen.Server.Service
         {
             // The user name is compared case-insensitively by lowering both sides, and the first
             // match is used.
-            Benutzer? b = _context.Benutzers.FirstOrDefault(b => b.Benutzername.ToLower() == benutzername.ToLower());
+            Benutzer? user = _context.Benutzers.FirstOrDefault(b => b.Benutzername.ToLower() == benutzername.ToLower());
 
-            if (b == null)
+            if (user == null)
             {
                 // These fixed strings signal failure. On success the method returns the recovery
                 // e-mail instead.
                 return "USER_NOT_FOUND_IN_DATABASE";
             }
-            else if (b.PasswordRecoveryRegistrationState != PasswordRecoveryRegistrationState.RecoveryRequestCompleted)
+            else if (user.PasswordRecoveryRegistrationState != PasswordRecoveryRegistrationState.RecoveryRequestCompleted)
             {
                 // A password can only be requested once a verified signature has been stored.
                 return "PASSWORDRECOVERY_NOT_FINISHED";
             }
 
-            string email = b.PasswordRecoveryEmail;
-            string passwordCrypt = b.Passwort;
-            string signature = b.PasswordRecoverySignature;
+            string email = user.PasswordRecoveryEmail;
+            string passwordCrypt = user.Passwort;
+            string signature = user.PasswordRecoverySignature;
 
             // api prepare request arguments
             var arg = $"requestpassword?token={token}";
@@ -231,7 +231,7 @@ namespace PriraRen.Server.Service
                 // e.Error in the handler.
                 using (WebClient myWebClient = new WebClient())
                 {
-                    myWebClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(handler);
+                    myWebClient.DownloadStringCompleted += handler;
 
                     myWebClient.DownloadStringAsync(new Uri(url), args);
                 }
@@ -447,8 +447,8 @@ namespace PriraRen.Server.Service
                                     if (System.IO.Directory.Exists(newBackupDir))
                                     {
                                         // backup dir exists, we rename with suffix
-                                        string newBackupDirNothingExists = $"{newBackupDir}_copy_{DateTime.Now.ToString("ddMMyyyy-HHmm")}";
-                                        System.IO.Directory.Move(newBackupDir, newBackupDirNothingExists);
+                                        string newBackupDirCopy = $"{newBackupDir}_copy_{DateTime.Now.ToString("ddMMyyyy-HHmm")}";
+                                        System.IO.Directory.Move(newBackupDir, newBackupDirCopy);
                                     }
                                     // This must run after any existing target has been moved
                                     // aside, because Directory.Move fails when the destination

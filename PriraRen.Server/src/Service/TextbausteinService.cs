@@ -29,11 +29,11 @@ public class TextbausteinService
         if (vorhanden != null)
         {
             // An vorhandene Lesezeichenliste anhängen
-            var items1 = vorhanden.Inhalt.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Distinct();
+            var existingItems = vorhanden.Inhalt.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Distinct();
             // Lines are split on CRLF, empty lines dropped and duplicates removed; Union keeps
             // existing entries first, e.g. "a\r\nb" merged with "b\r\nc" gives "a\r\nb\r\nc".
-            var items2 = tb.Inhalt.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Distinct();
-            var merged = items1.Union(items2);
+            var addedItems = tb.Inhalt.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Distinct();
+            var merged = existingItems.Union(addedItems);
             vorhanden.Inhalt = String.Join("\r\n", merged);
             _context.Update(vorhanden);
         }
@@ -81,13 +81,11 @@ public class TextbausteinService
 
     public BenutzerTextbaustein? Get(Benutzer benutzer, string feld)
     {
-        var vorhanden = _context.BenutzerTextbausteine.Where(b => (b.Feld == $"Textbausteine-{feld}.txt") && (b.Kundennummer == benutzer.Kundennummer)).FirstOrDefault();
-        return vorhanden;
+        return _context.BenutzerTextbausteine.Where(b => (b.Feld == $"Textbausteine-{feld}.txt") && (b.Kundennummer == benutzer.Kundennummer)).FirstOrDefault();
     }
 
     public BenutzerTextbaustein[] GetAll(Benutzer benutzer)
     {
-        var vorhanden = _context.BenutzerTextbausteine.Where(b => (b.BesitzerId == benutzer.Id) && (b.Kundennummer == benutzer.Kundennummer)).ToArray();
-        return vorhanden;
+        return _context.BenutzerTextbausteine.Where(b => (b.BesitzerId == benutzer.Id) && (b.Kundennummer == benutzer.Kundennummer)).ToArray();
     }
 }

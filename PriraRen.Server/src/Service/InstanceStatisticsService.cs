@@ -92,10 +92,10 @@ namespace PriraRen.Server.Service
 
         public int GetYesterdayActiveUsers()
         {
-            var today = DateTime.Today.AddDays(-1);
+            var yesterday = DateTime.Today.AddDays(-1);
             // Midnight of yesterday, local time. Any activity after that moment counts, including
             // today's.
-            var from = new DateTimeOffset(today);
+            var from = new DateTimeOffset(yesterday);
             return _context.Benutzers.AsEnumerable().Count(b => b.LastAction > from);
         }
     }
