@@ -36,7 +36,7 @@ namespace PriraRen.Server
                 context.Result = new ContentResult
                 {
                     Content = context.Exception.ToString(),
-                    StatusCode = 410
+                    StatusCode = StatusCodes.Status410Gone
                 };
             }
             else
@@ -46,7 +46,7 @@ namespace PriraRen.Server
                 context.Result = new ContentResult
                 {
                     Content = context.Exception.ToString(),
-                    StatusCode = 500
+                    StatusCode = StatusCodes.Status500InternalServerError
                 };
                 _logger.LogError(context.Exception, "Exception");
             }

@@ -31,8 +31,7 @@ namespace PriraRen.Server
         {
             // Items["User"] must already have been filled for this request; if it is missing or is
             // not a Benutzer, this throws instead of returning null.
-            Benutzer benutzer = context.Items["User"] as Benutzer ?? throw new Exception("Benutzer ist nicht angemeldet.");
-            return benutzer;
+            return context.Items["User"] as Benutzer ?? throw new Exception("Benutzer ist nicht angemeldet.");
         }
     }
 

@@ -346,7 +346,7 @@ namespace PriraRen.Server
             services.Configure<FormOptions>(o =>
             {
                 o.ValueLengthLimit = int.MaxValue;
-                o.MultipartBodyLengthLimit = 2147483647;
+                o.MultipartBodyLengthLimit = int.MaxValue;
                 o.MemoryBufferThreshold = int.MaxValue;
             });
 
@@ -482,7 +482,7 @@ namespace PriraRen.Server
                 });
                 options.OnRejected = async (context, cancellationToken) =>
                 {
-                    context.HttpContext.Response.StatusCode = 429;
+                    context.HttpContext.Response.StatusCode = StatusCodes.Status429TooManyRequests;
                     context.HttpContext.Response.Headers.RetryAfter = "60";
                     await context.HttpContext.Response.WriteAsync("Zu viele Anfragen. Bitte versuchen Sie es in einer Minute erneut.", cancellationToken);
                 };
@@ -609,7 +609,7 @@ namespace PriraRen.Server
         }
 
         /// <summary>
-        /// FZE-622D: Im DB-freien Minimalmodus wird die HTML-Wartungsseite vom Backend selbst ausgeliefert,
+        /// Im DB-freien Minimalmodus wird die HTML-Wartungsseite vom Backend selbst ausgeliefert,
         /// weil die SPA ohne API-Antworten nicht zuverlässig getriggert werden kann.
         /// </summary>
         private static string BuildMinimalMaintenanceHtml(MaintenanceModeStatusDto status)
@@ -781,10 +781,10 @@ namespace PriraRen.Server
                 return;
             }
 
-            // Audit-Log-Kontext für aktuellen Benutzer setzen
-            var auditLogContext = new UserAccessor(app.ApplicationServices.GetRequiredService<IHttpContextAccessor>());
-            DBEncryptionHelper.EncryptionServiceConfigure(auditLogContext);
-            ContentContext.Configure(auditLogContext);
+            // Zugriff auf den aktuellen Benutzer für Verschlüsselung und Besitzer der Datensätze setzen
+            var userAccessor = new UserAccessor(app.ApplicationServices.GetRequiredService<IHttpContextAccessor>());
+            DBEncryptionHelper.EncryptionServiceConfigure(userAccessor);
+            ContentContext.Configure(userAccessor);
 
             using var migrationScope = app.ApplicationServices.CreateScope();
             var applicationDbContext = migrationScope.ServiceProvider.GetService<IApplicationDbContext>();
@@ -819,7 +819,7 @@ namespace PriraRen.Server
                         {
                             type = "https://tools.ietf.org/html/rfc7807",
                             title = "Internal Server Error",
-                            status = 500,
+                            status = StatusCodes.Status500InternalServerError,
                             detail = "Ein unerwarteter Fehler ist aufgetreten.",
                             debug_mode_enabled = true,
                         });
@@ -1279,8 +1279,7 @@ namespace PriraRen.Server
                     new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new BackupJsonContractResolver() });
 
             //Migration der Benutzer
-            var scopeUser = scopeDataMongo.BenutzerScope;
-            BenutzerMapper.AddFromScope(context, scopeUser);
+            BenutzerMapper.AddFromScope(context, scopeDataMongo.BenutzerScope);
 
             //Migration der Lizenzen
             LizenzMapper.AddFromScope(context, scopeDataMongo.LizenzScope);

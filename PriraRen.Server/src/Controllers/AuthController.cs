@@ -141,7 +141,7 @@ public class AuthController : ControllerBase
         }
         else
         {
-            return StatusCode(410, "No refresh token set");
+            return StatusCode(StatusCodes.Status410Gone, "No refresh token set");
         }
     }        
 

@@ -56,9 +56,7 @@ public class BackupController : ControllerBase
     public async Task<IEnumerable<BackupDto>> GetAll()
     {
         var user = HttpContext.GetBenutzer();
-        var result = await _autoBackup.GetList(user);
-
-        return result;
+        return await _autoBackup.GetList(user);
     }
 
     [HttpGet]

@@ -109,9 +109,7 @@ namespace PriraRen.Server.Controllers
             string username = data["username"]?.ToString() ?? "";
             string password = data["password"]?.ToString() ?? "";
 
-            bool result = this._benutzerService.ResendEmailChangeConfirmation(username, password);
-            
-            return result;
+            return this._benutzerService.ResendEmailChangeConfirmation(username, password);
         }
 
         public static string CreateMD5(string input)

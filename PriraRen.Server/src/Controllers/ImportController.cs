@@ -54,8 +54,7 @@ namespace PriraRen.Server.Controllers
 
             try
             {
-                var datei = await _importService.ImportFileFromInternet( pin, HttpContext.GetBenutzer(), kundennummer );
-                return datei;
+                return await _importService.ImportFileFromInternet( pin, HttpContext.GetBenutzer(), kundennummer );
             }
 
             catch (FileNotFoundException ex)
@@ -235,9 +234,9 @@ namespace PriraRen.Server.Controllers
                 "Der Import von Zeugnissen und Faechern" );
             var form = await Request.ReadFormAsync();
             var transferDatei = form.Files.First();
-            var disposition = GetFileNameOnly( ContentDispositionHeaderValue.Parse( transferDatei.ContentDisposition ).FileName?.Trim( '"' ) ) ?? Guid.NewGuid().ToString() + ".fzt";
+            var fileName = GetFileNameOnly( ContentDispositionHeaderValue.Parse( transferDatei.ContentDisposition ).FileName?.Trim( '"' ) ) ?? Guid.NewGuid().ToString() + ".fzt";
             
-            return _importService.SaveTransferFile(transferDatei, disposition, HttpContext.GetBenutzer());
+            return _importService.SaveTransferFile(transferDatei, fileName, HttpContext.GetBenutzer());
         }
 
         private static string? GetFileNameOnly( string? fileName )

@@ -9,13 +9,13 @@ namespace PriraRen.Server.Controllers
     [RenvodorAuthorize]
     public class InstanceStatisticsController : ControllerBase
     {
-        private readonly InstanceStatisticsService _infoService;
+        private readonly InstanceStatisticsService _instanceStatisticsService;
 
         public InstanceStatisticsController(
-            InstanceStatisticsService infoService
+            InstanceStatisticsService instanceStatisticsService
             )
         {
-            _infoService = infoService;
+            _instanceStatisticsService = instanceStatisticsService;
         }
 
         [HttpGet]
@@ -27,31 +27,31 @@ namespace PriraRen.Server.Controllers
         [HttpGet]
         public int GetCountKundennummer()
         {
-            return _infoService.GetCountKundennummer();
+            return _instanceStatisticsService.GetCountKundennummer();
         }
 
         [HttpGet]
         public int GetCountUsers()
         {
-            return _infoService.GetCountUsers();
+            return _instanceStatisticsService.GetCountUsers();
         }
 
         [HttpGet]
         public int GetCountActiveUsers()
         {
-            return _infoService.GetCountActiveUsers();
+            return _instanceStatisticsService.GetCountActiveUsers();
         }
 
         [HttpGet]
         public List<ActivityDto> GetActivityHistory(DateTimeOffset? from, DateTimeOffset? to)
         {
-            return _infoService.GetActivityHistory(from, to);
+            return _instanceStatisticsService.GetActivityHistory(from, to);
         }
 
         [HttpGet]
         public List<ActivityDto> GetActiveUsersHistory(DateTimeOffset? from, DateTimeOffset? to)
         {
-            return _infoService.GetActiveUsersHistory(from, to);
+            return _instanceStatisticsService.GetActiveUsersHistory(from, to);
         }
     }
 }

@@ -293,8 +293,7 @@ namespace PriraRen.Server.Controllers
         [HttpGet]
         public async Task<bool> CheckForRasterUpdate(Guid zeugnissatzId, string bundesland, string? kundennummer)
         {
-            var result = await _jahrgangService.CheckForRasterUpdate(zeugnissatzId, HttpContext.GetBenutzer(), bundesland, kundennummer);
-            return result;
+            return await _jahrgangService.CheckForRasterUpdate(zeugnissatzId, HttpContext.GetBenutzer(), bundesland, kundennummer);
         }
 
         [HttpPost]

@@ -12,13 +12,13 @@ namespace PriraRen.Server.Controllers;
 public class KoennensprofilController : ControllerBase
 {
     private readonly ILogger<KoennensprofilController> _logger;
-    private readonly KoennensprofilService _koennensprofileService;
+    private readonly KoennensprofilService _koennensprofilService;
 
     [SuppressMessage("Style", "IDE0060:Nicht verwendete Parameter entfernen")]
-    public KoennensprofilController(ILogger<KoennensprofilController> logger, KoennensprofilService koennensprofileService)
+    public KoennensprofilController(ILogger<KoennensprofilController> logger, KoennensprofilService koennensprofilService)
     {
         _logger = logger;
-        _koennensprofileService = koennensprofileService;
+        _koennensprofilService = koennensprofilService;
     }
 
     [HttpGet]
@@ -29,27 +29,23 @@ public class KoennensprofilController : ControllerBase
         _logger.LogInformation("loadRaster");
         var user = HttpContext.GetBenutzer();
 
-        var lizenz = _koennensprofileService.GetLizenz(kundennummer);
+        var lizenz = _koennensprofilService.GetLizenz(kundennummer);
 
         if (lizenz.Bundesland.ToLower() == BundeslandType.RLP.Iso.ToLower())
         {
-            var raster = await _koennensprofileService.LoadMergeRaster(user, lizenz.Bundesland, lizenz.Kundennummer, klassenstufe, false);
-            return raster;
+            return await _koennensprofilService.LoadMergeRaster(user, lizenz.Bundesland, lizenz.Kundennummer, klassenstufe, false);
         }
         else if (lizenz.Bundesland.ToLower() == BundeslandType.Hessen.Iso.ToLower())
         {
-            var raster = await _koennensprofileService.LoadLocalRaster(user, lizenz, klassenstufe);
-            return raster;
+            return await _koennensprofilService.LoadLocalRaster(user, lizenz, klassenstufe);
         }
         else if (lizenz.Bundesland.ToLower() == BundeslandType.BW.Iso.ToLower())
         {
-            var raster = await _koennensprofileService.LoadLocalRaster(user, lizenz, klassenstufe);
-            return raster;
+            return await _koennensprofilService.LoadLocalRaster(user, lizenz, klassenstufe);
         }
         else if (lizenz.Bundesland.ToLower() == BundeslandType.NDS.Iso.ToLower())
         {
-            var raster = await _koennensprofileService.LoadLocalRaster(user, lizenz, klassenstufe);
-            return raster;
+            return await _koennensprofilService.LoadLocalRaster(user, lizenz, klassenstufe);
         }
         else
         {
@@ -64,8 +60,7 @@ public class KoennensprofilController : ControllerBase
     {
         _logger.LogInformation("DownloadRaster");
         var user = HttpContext.GetBenutzer();
-        var raster = await _koennensprofileService.DownloadRaster(user, bundesland, kundennummer, klassenstufe);
-        return raster;
+        return await _koennensprofilService.DownloadRaster(user, bundesland, kundennummer, klassenstufe);
     }
 
     [HttpGet]
@@ -74,8 +69,7 @@ public class KoennensprofilController : ControllerBase
     public async Task<List<KPItem>> LoadEigene(string kundennummer, string klassenstufe, string bundesland, string fach, string bereich)
     {
         _logger.LogInformation("loadEigene");
-        var items = await _koennensprofileService.LoadEigeneKpItems(kundennummer, bundesland, klassenstufe, fach, bereich);
-        return items;
+        return await _koennensprofilService.LoadEigeneKpItems(kundennummer, bundesland, klassenstufe, fach, bereich);
     }
 
     [HttpGet]
@@ -84,8 +78,7 @@ public class KoennensprofilController : ControllerBase
     public async Task<List<KPItem>> LoadAndereSchulen(string kundennummer, string bundesland, string klassenstufe, string fach, string bereich)
     {
         _logger.LogInformation("loadAndereSchulen");
-        var items = await _koennensprofileService.LoadAndereSchulenKpItems(kundennummer, bundesland, klassenstufe, fach, bereich);
-        return items;
+        return await _koennensprofilService.LoadAndereSchulenKpItems(kundennummer, bundesland, klassenstufe, fach, bereich);
     }
 
     [HttpPost]
@@ -95,7 +88,7 @@ public class KoennensprofilController : ControllerBase
     {
         _logger.LogInformation("saveRaster");
         var user = HttpContext.GetBenutzer();
-        _koennensprofileService.SaveRaster(user, raster);
+        _koennensprofilService.SaveRaster(user, raster);
     }
 
     [HttpPost]
@@ -105,7 +98,6 @@ public class KoennensprofilController : ControllerBase
     {
         _logger.LogInformation("uploadRaster");
         var user = HttpContext.GetBenutzer();
-        var result = await _koennensprofileService.UploadRaster(user, bundesland, raster, overwrite);
-        return result;
+        return await _koennensprofilService.UploadRaster(user, bundesland, raster, overwrite);
     }
 }

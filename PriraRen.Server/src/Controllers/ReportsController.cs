@@ -18,11 +18,11 @@ namespace PriraRen.Server.Controllers
         private readonly ReportsService _reportsService;
         private readonly JahrgangService _jahrgangService;
 
-        public ReportsController(ILogger<ReportsController> logger, ReportsService reportsService, JahrgangService jahrgangScopeService)
+        public ReportsController(ILogger<ReportsController> logger, ReportsService reportsService, JahrgangService jahrgangService)
         {
             _logger = logger;
             _reportsService = reportsService;
-            _jahrgangService = jahrgangScopeService;
+            _jahrgangService = jahrgangService;
         }
 
         [HttpGet]

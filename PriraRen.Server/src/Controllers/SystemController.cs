@@ -28,7 +28,7 @@ namespace PriraRen.Server.Controllers
             }
             catch (Exception)
             {
-                return new ObjectResult(errorMessage) { StatusCode = 500 };
+                return new ObjectResult(errorMessage) { StatusCode = StatusCodes.Status500InternalServerError };
             }
         }
 

@@ -102,8 +102,7 @@ namespace PriraRen.Server.Controllers
         {
             _licenseRestrictionService.EnsureWritable(HttpContext.GetBenutzer().Kundennummer, "Der Import von Textbausteinen");
 
-            ImportTbResult result = await this._importTextbausteineService.GetServerTbInfos(HttpContext.GetBenutzer());
-            return result;
+            return await this._importTextbausteineService.GetServerTbInfos(HttpContext.GetBenutzer());
         }
 
         [HttpGet]
@@ -164,9 +163,7 @@ namespace PriraRen.Server.Controllers
                                  .FileName?.Trim('"') ?? Guid.NewGuid().ToString() + ".fztb";
 
             // Datei verarbeiten
-            var result = _importTextbausteineService.SaveTextbausteinFile(file, filename, HttpContext.GetBenutzer());
-
-            return result;
+            return _importTextbausteineService.SaveTextbausteinFile(file, filename, HttpContext.GetBenutzer());
         }
 
         [HttpGet]
