@@ -275,7 +275,7 @@ namespace PriraRen.Server
             services.AddSingleton<MaintenanceModeService>();
 
             services.AddTransient<IRestoreDriver, ScopeRestoreDriver>();
-            services.AddTransient<IRestoreDriver, MongoRestoreDriver>();
+            services.AddTransient<IRestoreDriver, RealmRestoreDriver>();
             services.AddTransient<IRestoreDriver, XmlRestoreDriver>();
             services.AddTransient<BackupService>();
             services.AddTransient<AutoBackup>();

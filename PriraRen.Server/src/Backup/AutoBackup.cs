@@ -78,11 +78,11 @@ namespace PriraRen.Server.Backup
         /// <returns>Zieldateiname in dem das Staging geschrieben wird</returns>
         public string Create(Benutzer benutzer)
         {
-            var userasStringCleaned = GetCleanFileName(benutzer);
-            var backupFileName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff") + "_" + userasStringCleaned + ".zip";
+            var userFolderCleaned = GetCleanFileName(benutzer);
+            var backupFileName = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss-fff") + "_" + userFolderCleaned + ".zip";
             try
             {
-                StageLocally(userasStringCleaned, backupFileName, benutzer);
+                StageLocally(userFolderCleaned, backupFileName, benutzer);
             }
             catch (UnauthorizedAccessException)
             {
@@ -90,7 +90,7 @@ namespace PriraRen.Server.Backup
                 {
                     try
                     {
-                        var backupDir = Path.Combine(Config.FzConfig.NotfallsicherungPath, userasStringCleaned);
+                        var backupDir = Path.Combine(Config.FzConfig.NotfallsicherungPath, userFolderCleaned);
                         var backupPath = Path.Combine(backupDir, backupFileName);
                         CreateBackupToLocalFallback(backupDir, backupPath, benutzer);
                     }
@@ -215,7 +215,7 @@ namespace PriraRen.Server.Backup
             }
         }
 
-        private void CreateBackupToLocalFallback(string backupDir, string backupFileName, Benutzer user)
+        private void CreateBackupToLocalFallback(string backupDir, string backupPath, Benutzer user)
         {
             if (!Directory.Exists(backupDir))
             {
@@ -226,7 +226,7 @@ namespace PriraRen.Server.Backup
             backups.OrderByDescending(s => s).Skip(_settings.MaxBackupCount - 1).ToList().ForEach(file => File.Delete(file));
 
             using (var backupStream = _backupService.CreateBackup(user))
-            using (var fileStream = new FileStream(backupFileName, FileMode.Create))
+            using (var fileStream = new FileStream(backupPath, FileMode.Create))
             {
                 backupStream.Seek(0, SeekOrigin.Begin);
                 backupStream.CopyTo(fileStream);

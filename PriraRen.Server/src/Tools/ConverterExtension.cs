@@ -567,7 +567,7 @@ public static class ConverterExtension
             "NichtTeilgenommen" => $"nteil{neu.Suffix}",
             "Slash" => $"/{neu.Suffix}",
             "Stern" => $"*{neu.Suffix}",
-            "Wert" => iso == "SL" ? $"{neu.Wert:00}{neu.Suffix}" :  iso == "BW" ? $"{Wert15ToBW((float)neu.Wert).ToString().Replace(".", ",")}" : $"{Wert15To6(neu.Wert):0}{neu.Suffix}",
+            "Wert" => iso == "SL" ? $"{neu.Wert:00}{neu.Suffix}" :  iso == "BW" ? $"{Wert15ToBW(neu.Wert).ToString().Replace(".", ",")}" : $"{Wert15To6(neu.Wert):0}{neu.Suffix}",
             _ => null
         };
     }
@@ -830,7 +830,7 @@ public static class ConverterExtension
         return String.Join(";", items.Where(i => i.Note.HasValue)
             .GroupBy(i => i.Item.Guid)
             .Select(g => g.Last())
-            .Select(i => (string?)$"{i.Item.Guid}:{i.Note}"));
+            .Select(i => $"{i.Item.Guid}:{i.Note}"));
     }
     
     

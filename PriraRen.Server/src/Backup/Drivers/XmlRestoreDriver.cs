@@ -46,7 +46,7 @@ public class XmlRestoreDriver : IRestoreDriver
         if (propertiesEntry != null)
         {
             using var reader = new StreamReader(propertiesEntry.Open());
-            kundennummer = RenvodorXmlReader.ReadProperiesXml(new StringReader(reader.ReadToEnd())).Kundennummer ?? kundennummer;
+            kundennummer = RenvodorXmlReader.ReadPropertiesXml(new StringReader(reader.ReadToEnd())).Kundennummer ?? kundennummer;
         }
 
         // The conversion needs the licence of the customer number (header licences included)

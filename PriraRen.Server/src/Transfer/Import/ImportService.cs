@@ -221,18 +221,18 @@ namespace PriraRen.Server.Transfer.Import
             });
 
             // Hessen seeds the user's competence grids from the imported report sets.
-            bundeslaender.Distinct().ToList().ForEach(bundesland => GetKpRaster(bundesland, user, user.Kundennummer!));
+            bundeslaender.Distinct().ToList().ForEach(bundesland => AddKpRaster(bundesland, user, user.Kundennummer!));
         }
 
-        private void GetKpRaster(string bundesland, Benutzer benutzer, string kundennummer)
+        private void AddKpRaster(string bundesland, Benutzer benutzer, string kundennummer)
         {
             if (bundesland.ToLower() == BundeslandType.Hessen.Iso.ToLower())
             {
-                GetHeKpRaster(benutzer, kundennummer);
+                AddHeKpRaster(benutzer, kundennummer);
             }
         }
 
-        private void GetHeKpRaster(Benutzer benutzer, string kundennummer)
+        private void AddHeKpRaster(Benutzer benutzer, string kundennummer)
         {
             (int klassenstufe, int halbjahr)[] klassenstufensAndHalbjahrs = [
                             (2, 1),
@@ -376,13 +376,13 @@ namespace PriraRen.Server.Transfer.Import
 
                         if (jahrgang.Bundesland == BundeslandType.Saarland.Iso)
                         {
-                            var sl_data = RenvodorXmlReader.ReadExtension<SL_Zeugnissatz>(oldZeugnissatz.Extension?.Replace("DocumentElement", "NewDataSet"));
-                            if (sl_data != null)
+                            var slData = RenvodorXmlReader.ReadExtension<SL_Zeugnissatz>(oldZeugnissatz.Extension?.Replace("DocumentElement", "NewDataSet"));
+                            if (slData != null)
                             {
-                                newZeugnissatz.Content.Zeugnislevel = sl_data.Data.Zeugnislevel;
-                                newZeugnissatz.Content.ErgaenzendeErlaeuterungen = sl_data.Data.ErgaenzendeErlaeuterungen ?? false;
+                                newZeugnissatz.Content.Zeugnislevel = slData.Data.Zeugnislevel;
+                                newZeugnissatz.Content.ErgaenzendeErlaeuterungen = slData.Data.ErgaenzendeErlaeuterungen ?? false;
 
-                                var schulConfig = SLSchulConfig.Parse(sl_data.Data.T_Schulkonfiguration);
+                                var schulConfig = SLSchulConfig.Parse(slData.Data.T_Schulkonfiguration);
                                 newZeugnissatz.Content.Is15 = schulConfig?.PunkteSystem ?? false;
                             }
                         }
@@ -614,77 +614,77 @@ namespace PriraRen.Server.Transfer.Import
 
                 if (data != null)
                 {
-                    SL_ZeugnisZeugnis sl_data = data.Zeugnis;
+                    SL_ZeugnisZeugnis slData = data.Zeugnis;
 
-                    zeugnis.Content.Zeugnislevel = sl_data.Zeugnislevel == 0 ? null : sl_data.Zeugnislevel;
-                    zeugnis.Content.Schulbesuchsjahr = sl_data.Schulbesuchsjahr;
+                    zeugnis.Content.Zeugnislevel = slData.Zeugnislevel == 0 ? null : slData.Zeugnislevel;
+                    zeugnis.Content.Schulbesuchsjahr = slData.Schulbesuchsjahr;
 
-                    zeugnis.Content.Bemerkungen = sl_data.T_Bemerkungen;
-                    zeugnis.Content.BesondereFaehigkeiten = sl_data.T_Faehigkeiten;
-                    zeugnis.Content.FormularTyp = sl_data.T_FormularTyp;
+                    zeugnis.Content.Bemerkungen = slData.T_Bemerkungen;
+                    zeugnis.Content.BesondereFaehigkeiten = slData.T_Faehigkeiten;
+                    zeugnis.Content.FormularTyp = slData.T_FormularTyp;
 
 
-                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "sozialverhalten")!.Text = sl_data.T_Verhalten_Text;
-                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten")!.Text = sl_data.T_Mitarbeit_Text;
-                    zeugnis.GetBereich("fachbezogeneLernLeistungsentwicklung")!.Text = sl_data.T_Verbalbeurteilung;
+                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "sozialverhalten")!.Text = slData.T_Verhalten_Text;
+                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten")!.Text = slData.T_Mitarbeit_Text;
+                    zeugnis.GetBereich("fachbezogeneLernLeistungsentwicklung")!.Text = slData.T_Verbalbeurteilung;
 
-                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "sozialverhalten")!.Note = ConverterExtension.OldToNewKopfnoteMitSuffix(sl_data.HG_Verhalten);
-                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten")!.Note = ConverterExtension.OldToNewKopfnoteMitSuffix(sl_data.HG_Mitarbeit);
+                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "sozialverhalten")!.Note = ConverterExtension.OldToNewKopfnoteMitSuffix(slData.HG_Verhalten);
+                    zeugnis.GetBereich("sozialLernArbeitsverhalten", "lernArbeitsverhalten")!.Note = ConverterExtension.OldToNewKopfnoteMitSuffix(slData.HG_Mitarbeit);
 
-                    zeugnis.GetBereich("religion")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Religion);
-                    zeugnis.GetBereich("deutsch")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Deutsch);
-                    zeugnis.GetBereich("deutsch", "sprechenZuhoeren")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Deutsch_MuendlicheDarstellung);
-                    zeugnis.GetBereich("deutsch", "lesen")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Deutsch_Lesen);
-                    zeugnis.GetBereich("deutsch", "texteVerfassen")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Deutsch_SchriftlicheDarstellung);
-                    zeugnis.GetBereich("deutsch", "rechtschreiben")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Deutsch_Rechtschreiben);
-                    zeugnis.GetBereich("sachunterricht")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Sachunterricht);
-                    zeugnis.GetBereich("mathematik")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Mathematik);
-                    zeugnis.GetBereich("bildendeKunst")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_BildendeKunst);
-                    zeugnis.GetBereich("musik")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Musik);
-                    zeugnis.GetBereich("sport")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Sport);
-                    zeugnis.GetBereich("schrift")!.Note = ConverterExtension.OldToNewNoteMitSuffix(sl_data.G_Schrift);
+                    zeugnis.GetBereich("religion")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Religion);
+                    zeugnis.GetBereich("deutsch")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Deutsch);
+                    zeugnis.GetBereich("deutsch", "sprechenZuhoeren")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Deutsch_MuendlicheDarstellung);
+                    zeugnis.GetBereich("deutsch", "lesen")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Deutsch_Lesen);
+                    zeugnis.GetBereich("deutsch", "texteVerfassen")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Deutsch_SchriftlicheDarstellung);
+                    zeugnis.GetBereich("deutsch", "rechtschreiben")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Deutsch_Rechtschreiben);
+                    zeugnis.GetBereich("sachunterricht")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Sachunterricht);
+                    zeugnis.GetBereich("mathematik")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Mathematik);
+                    zeugnis.GetBereich("bildendeKunst")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_BildendeKunst);
+                    zeugnis.GetBereich("musik")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Musik);
+                    zeugnis.GetBereich("sport")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Sport);
+                    zeugnis.GetBereich("schrift")!.Note = ConverterExtension.OldToNewNoteMitSuffix(slData.G_Schrift);
 
-                    zeugnis.GetBereich("entwicklungSozialverhalten")!.Text = sl_data.T_EntwicklungsberichtC;
-                    zeugnis.GetBereich("entwicklungArbeitshaltung")!.Text = sl_data.T_EntwicklungsberichtB;
-                    zeugnis.GetBereich("entwicklungLernLeistungsentwicklung")!.Text = sl_data.T_EntwicklungsberichtA;
-                    zeugnis.GetBereich("entwicklungDenkvermoegen")!.Text = sl_data.T_EntwicklungsberichtD;
-                    zeugnis.GetBereich("entwicklungAusdrucksfaehigkeit")!.Text = sl_data.T_EntwicklungsberichtE;
+                    zeugnis.GetBereich("entwicklungSozialverhalten")!.Text = slData.T_EntwicklungsberichtC;
+                    zeugnis.GetBereich("entwicklungArbeitshaltung")!.Text = slData.T_EntwicklungsberichtB;
+                    zeugnis.GetBereich("entwicklungLernLeistungsentwicklung")!.Text = slData.T_EntwicklungsberichtA;
+                    zeugnis.GetBereich("entwicklungDenkvermoegen")!.Text = slData.T_EntwicklungsberichtD;
+                    zeugnis.GetBereich("entwicklungAusdrucksfaehigkeit")!.Text = slData.T_EntwicklungsberichtE;
 
-                    zeugnis.Content.EntwicklungZusammenfassung = sl_data.T_EntwicklungsberichtG;
+                    zeugnis.Content.EntwicklungZusammenfassung = slData.T_EntwicklungsberichtG;
 
-                    zeugnis.Content.Beschraenkung = ConverterExtension.OldToNewBeschraenkungTyp(sl_data.BS_Beschraenkung);
-                    zeugnis.Content.BeschraenkungAnlage = ConverterExtension.OldToNewBeschraenkungTyp(sl_data.BS_BeschraenkungAnlage);
-                    zeugnis.Content.BeschraenkungAnlageFreitext = ConverterExtension.OldToNewBeschraenkungTyp(sl_data.BS_BeschraenkungAnlageFreitext);
+                    zeugnis.Content.Beschraenkung = ConverterExtension.OldToNewBeschraenkungTyp(slData.BS_Beschraenkung);
+                    zeugnis.Content.BeschraenkungAnlage = ConverterExtension.OldToNewBeschraenkungTyp(slData.BS_BeschraenkungAnlage);
+                    zeugnis.Content.BeschraenkungAnlageFreitext = ConverterExtension.OldToNewBeschraenkungTyp(slData.BS_BeschraenkungAnlageFreitext);
 
-                    zeugnis.Content.FontSizeFactor = sl_data.FontSizeFactor;
-                    zeugnis.Content.AnlageFreitextAktiv = sl_data.AnlageFreitextAktiv ?? false;
-                    zeugnis.Content.AnlageFreitext = sl_data.T_AnlageFreitext;
+                    zeugnis.Content.FontSizeFactor = slData.FontSizeFactor;
+                    zeugnis.Content.AnlageFreitextAktiv = slData.AnlageFreitextAktiv ?? false;
+                    zeugnis.Content.AnlageFreitext = slData.T_AnlageFreitext;
 
-                    zeugnis.Content.ErlaeuterungenAktiv = sl_data.ErgaenzendeErlaeuterungenAktiv ?? false;
-                    zeugnis.Content.Erlaeuterungen = sl_data.T_ErgaenzendeErlaeuterungen;
+                    zeugnis.Content.ErlaeuterungenAktiv = slData.ErgaenzendeErlaeuterungenAktiv ?? false;
+                    zeugnis.Content.Erlaeuterungen = slData.T_ErgaenzendeErlaeuterungen;
 
-                    zeugnis.Content.Erziehungsberechtigte = sl_data.T_Erziehungsberechtigte;
-                    zeugnis.Content.Anschrift = sl_data.T_Anschrift;
-                    zeugnis.Content.Teilnehmer = sl_data.T_Teilnehmer;
-                    zeugnis.Content.Gespraechsinhalte = sl_data.T_Gespraechsinhalte;
-                    zeugnis.Content.Vereinbarungen = sl_data.T_Vereinbarungen;
-                    zeugnis.Content.WeitereBesprechungspunkte = sl_data.T_WeitereBesprechungspunkte;
-                    zeugnis.Content.GespraechGefuehrtVon = sl_data.T_GespraechGefuehrtVon;
-                    zeugnis.Content.Foerderschullehrer = sl_data.T_Foerderschullehrer;
-                    zeugnis.Content.GespraechEinladungAm = sl_data.T_GespraechEinladungAm;
-                    zeugnis.Content.GespraechEinladungAnzahl = sl_data.T_GespraechEinladungAnzahl;
-                    zeugnis.Content.VorgeseheneGespraechsinhalte = sl_data.T_VorgeseheneGespraechsinhalte;
-                    zeugnis.Content.Lernentwicklungsbericht = sl_data.T_Lernentwicklungsbericht;
-                    zeugnis.Content.SchriftlicheMitteilungHinweise = sl_data.T_SchriftlicheMitteilungHinweise;
+                    zeugnis.Content.Erziehungsberechtigte = slData.T_Erziehungsberechtigte;
+                    zeugnis.Content.Anschrift = slData.T_Anschrift;
+                    zeugnis.Content.Teilnehmer = slData.T_Teilnehmer;
+                    zeugnis.Content.Gespraechsinhalte = slData.T_Gespraechsinhalte;
+                    zeugnis.Content.Vereinbarungen = slData.T_Vereinbarungen;
+                    zeugnis.Content.WeitereBesprechungspunkte = slData.T_WeitereBesprechungspunkte;
+                    zeugnis.Content.GespraechGefuehrtVon = slData.T_GespraechGefuehrtVon;
+                    zeugnis.Content.Foerderschullehrer = slData.T_Foerderschullehrer;
+                    zeugnis.Content.GespraechEinladungAm = slData.T_GespraechEinladungAm;
+                    zeugnis.Content.GespraechEinladungAnzahl = slData.T_GespraechEinladungAnzahl;
+                    zeugnis.Content.VorgeseheneGespraechsinhalte = slData.T_VorgeseheneGespraechsinhalte;
+                    zeugnis.Content.Lernentwicklungsbericht = slData.T_Lernentwicklungsbericht;
+                    zeugnis.Content.SchriftlicheMitteilungHinweise = slData.T_SchriftlicheMitteilungHinweise;
 
                     bool isBilingual = schullizenz.GetZeugniskopfLicense(zeugnissatz.Schuljahr, zeugnissatz.Halbjahr)?.IsBilingual ?? false;
                     if (isBilingual)
                     {
-                        zeugnis.Content.Sprachenportfolio = ConverterExtension.OldToNewSLSprachenportfolioTyp(sl_data.T_BilingualerUnterricht);
+                        zeugnis.Content.Sprachenportfolio = ConverterExtension.OldToNewSLSprachenportfolioTyp(slData.T_BilingualerUnterricht);
                     }
                     else
                     {
-                        zeugnis.Content.Sprachenportfolio = sl_data.SuppressPflichtFranz == true ? "Leer" : "FranzEng";
+                        zeugnis.Content.Sprachenportfolio = slData.SuppressPflichtFranz == true ? "Leer" : "FranzEng";
                     }
                 }
             }

@@ -6,7 +6,7 @@ namespace PriraRen.Server.Transfer.Xml
 {
     public class RenvodorXmlReader
     {
-        public static PropertiesDocument ReadProperiesXml(StringReader stringReader)
+        public static PropertiesDocument ReadPropertiesXml(StringReader stringReader)
         {
             // CheckCharacters is off so that characters invalid in XML do not stop the read; the
             // same setting is used in every reader here.
@@ -16,8 +16,7 @@ namespace PriraRen.Server.Transfer.Xml
                 XmlSerializer serializer = new XmlSerializer(typeof(PropertiesDocument));
                 // The root element must match the XmlRoot of PropertiesDocument, "Properties", or
                 // Deserialize throws InvalidOperationException.
-                var result = (PropertiesDocument)serializer.Deserialize(reader);
-                return result;
+                return (PropertiesDocument)serializer.Deserialize(reader);
             }
         }
         
@@ -31,8 +30,7 @@ namespace PriraRen.Server.Transfer.Xml
             using (XmlReader reader = XmlReader.Create(stringReader, settings))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(SxmlDocument));
-                var result = (SxmlDocument)serializer.Deserialize(reader);
-                return result;
+                return (SxmlDocument)serializer.Deserialize(reader);
             }
         }
         
@@ -46,8 +44,7 @@ namespace PriraRen.Server.Transfer.Xml
             using (XmlReader reader = XmlReader.Create(stringReader, settings))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(FxmlDocument));
-                var result = (FxmlDocument)serializer.Deserialize(reader);
-                return result;
+                return (FxmlDocument)serializer.Deserialize(reader);
             }
         }
         
@@ -66,10 +63,7 @@ namespace PriraRen.Server.Transfer.Xml
                 using (XmlReader reader = XmlReader.Create(stringReader, settings))
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(T));
-                    // The cast through object lets the generic parameter T take the untyped result
-                    // of Deserialize.
-                    var result = (T)(object)serializer.Deserialize(reader);
-                    return result;
+                    return (T)serializer.Deserialize(reader);
                 }
             }
         }

@@ -16,11 +16,11 @@ using Newtonsoft.Json;
 
 namespace PriraRen.Server.Backup.Drivers;
 
-public class MongoRestoreDriver : IRestoreDriver
+public class RealmRestoreDriver : IRestoreDriver
 {
     private readonly IApplicationDbContext _context;
 
-    public MongoRestoreDriver(IApplicationDbContext context)
+    public RealmRestoreDriver(IApplicationDbContext context)
     {
         _context = context;
     }
